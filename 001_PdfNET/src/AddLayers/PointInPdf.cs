@@ -1,0 +1,24 @@
+namespace AddLayers
+{
+    /// <summary>
+    /// A plain X/Y pair; both coordinates start at 0.
+    /// </summary>
+    class PointInPdf
+    {
+        private float x = 0;
+
+        public float X
+        {
+            get { return x; }
+            set { x = value; }
+        }
+
+        private float y = 0;
+
+        public float Y
+        {
+            get { return y; }
+            set { y = value; }
+        }
+    }
+}

@@ -1,0 +1,216 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using System.Globalization;
+
+namespace PdfLL
+{
+    public class CMap
+    {
+        private const string
+            beginbfrange = "beginbfrange",
+            endbfrange = "endbfrange",
+            begincidrange = "begincidrange",
+            endcidrange = "endcidrange",
+            beginbfchar = "beginbfchar",
+            endbfchar = "endbfchar",
+            begincidchar = "begincidchar",
+            endcidchar = "endcidchar",
+            begincodespacerange = "begincodespacerange",
+            endcodespacerange = "endcodespacerange";
+
+        private Dictionary<int, int> cidToUnicode = new Dictionary<int, int>();
+        private bool toUnicode;
+
+        private int HexToInt(string hex)
+        {
+            int ret = 0;
+
+            try
+            {
+                ret = Int32.Parse(hex, NumberStyles.AllowHexSpecifier);
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
+            return ret;
+        }
+
+        private CMap(bool toUnicode)
+        {
+            this.toUnicode = toUnicode;
+        }
+
+        public CMap(string data, bool toUnicode) : this(toUnicode)
+        {
+            StringReader reader = new StringReader(data);
+            string line = null;
+            GroupType group = GroupType.None;
+
+            while ((line = reader.ReadLine()) != null)
+            {
+                if ((line.Contains(beginbfchar)) || (line.Contains(begincidchar)))
+                {
+                    if (group != GroupType.None)
+                        throw new InvalidOperationException();
+                    group = GroupType.Char;
+                }
+                else if ((line.Contains(beginbfrange)) || (line.Contains(begincidrange)))
+                {
+                    if (group != GroupType.None)
+                        throw new InvalidOperationException();
+                    group = GroupType.Range;
+                }
+                else if ((line.Contains(endbfchar)) || (line.Contains(endbfrange)) || (line.Contains(endcidchar))
+                    || (line.Contains(endcidrange)))
+                {
+                    if (group == GroupType.None)
+                        throw new InvalidOperationException();
+                    group = GroupType.None;
+                }
+                else
+                {
+                    string[] vals = null;
+
+                    if (group != GroupType.None)
+                    {
+                        vals = line.Split(new char[] { ' ', '\t', '>' }, StringSplitOptions.RemoveEmptyEntries)
+                            .Select((a) => a.TrimStart(new char[] { '<' })).Select((a) => a.TrimEnd(new char[] { '>' }))
+                            .Select((a) => a.Trim()).ToArray();
+                    }
+
+                    switch (group)
+                    {
+                        case GroupType.Char:
+                            if (vals.Length != 2)
+                                throw new InvalidOperationException();
+                            cidToUnicode[HexToInt(vals[0])] = HexToInt(vals[1]);
+                            break;
+                        case GroupType.Range:
+                            if (vals.Length != 3)
+                                throw new InvalidOperationException();
+                            int from = HexToInt(vals[0]);
+                            int to = HexToInt(vals[1]);
+                            int code = (toUnicode ? HexToInt(vals[2]) : Int32.Parse(vals[2]));
+                            for (int i = from; i <= to; i++)
+                            {
+                                cidToUnicode[i] = code;
+                                code++;
+                            }
+                            break;
+                        default:
+                            break;
+                    }
+                }
+            }
+        }
+
+        public CMap(byte[] data, bool toUnicode) : this(System.Text.Encoding.ASCII.GetString(data), toUnicode)
+        {
+
+        }
+
+        public CMap(Stream stm, bool toUnicode) : this(new StreamReader(stm).ReadToEnd(), toUnicode)
+        {
+
+        }
+
+        public IDictionary<int, int> ToUnicode
+        {
+            get { return cidToUnicode; }
+        }
+
+        public string Decode(byte[] data)
+        {
+            string text = "";
+            bool retry = false;
+
+            for (int i = 0; i < data.Length; i++)
+            {
+                string h = String.Format("{0:X}", data[i]);
+                int cid = HexToInt(h);
+                
+                if (this.ToUnicode.ContainsKey(cid))
+                {
+                    text += (char)this.ToUnicode[cid];
+                }
+                else
+                {
+                    if (text == null)
+                        text = "";
+                    retry = true;
+                    break;
+                }
+            }
+
+            if (retry)
+            {
+                text = "";
+                for (int i = 0; i < data.Length - 1; i += 2)
+                {
+                    string h = String.Format("{0:X2}{1:X2}", data[i], data[i + 1]);
+                    int cid = HexToInt(h);
+
+                    if (this.ToUnicode.ContainsKey(cid))
+                        text += (char)this.ToUnicode[cid];
+                }
+            }
+
+            return text;
+        }
+
+        public string Decode(int[] data)
+        {
+            string text = "";
+            bool retry = false;
+
+            for (int i = 0; i < data.Length; i++)
+            {
+                int cid = data[i];
+
+                if (this.ToUnicode.ContainsKey(cid))
+                {
+                    text += (char)this.ToUnicode[cid];
+                }
+                else
+                {
+                    if (text == null)
+                        text = "";
+                    retry = true;
+                    break;
+                }
+            }
+
+            if (retry)
+            {
+                text = "";
+                for (int i = 0; i < data.Length - 1; i += 2)
+                {
+                    string h = String.Format("{0:X2}{1:X2}", data[i], data[i + 1]);
+                    int cid = HexToInt(h);
+
+                    if (this.ToUnicode.ContainsKey(cid))
+                        text += (char)this.ToUnicode[cid];
+                }
+            }
+
+            return text;
+        }
+
+
+        public string Decode(string data)
+        {
+            return Decode(System.Text.Encoding.ASCII.GetBytes(data));
+        }
+
+        private enum GroupType
+        {
+            None,
+            Char,
+            Range
+        };
+    }
+}
