@@ -1,0 +1,46 @@
+using System.IO;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+
+namespace PdfNET.Tests
+{
+    /// <summary>
+    /// Writes the PDFs that the tests read, with the served iTextSharp.
+    /// </summary>
+    internal static class Pdfs
+    {
+        public static string TempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "pdfnet-tests", Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>
+        /// One page of Helvetica text for each entry of <paramref name="pages"/>, with the given attachments.
+        /// </summary>
+        public static string Write(string path, string[] pages, params (string name, byte[] data)[] attachments)
+        {
+            using (var fs = new FileStream(path, FileMode.Create))
+            {
+                var doc = new Document(PageSize.A4);
+                var writer = PdfWriter.GetInstance(doc, fs);
+                doc.Open();
+                foreach (var (name, data) in attachments)
+                {
+                    writer.AddFileAttachment(name, PdfFileSpecification.FileEmbedded(writer, name, name, data, "text/xml", null, 9));
+                }
+                for (int i = 0; i < pages.Length; i++)
+                {
+                    if (i > 0)
+                    {
+                        doc.NewPage();
+                    }
+                    doc.Add(new Paragraph(pages[i]));
+                }
+                doc.Close();
+            }
+            return path;
+        }
+    }
+}
