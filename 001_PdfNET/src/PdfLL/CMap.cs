@@ -46,6 +46,9 @@ namespace PdfLL
 
         public CMap(string data, bool toUnicode) : this(toUnicode)
         {
+            Registry = ReadSystemInfo(data, "Registry");
+            Ordering = ReadSystemInfo(data, "Ordering");
+
             StringReader reader = new StringReader(data);
             string line = null;
             GroupType group = GroupType.None;
@@ -116,6 +119,19 @@ namespace PdfLL
         public CMap(Stream stm, bool toUnicode) : this(new StreamReader(stm).ReadToEnd(), toUnicode)
         {
 
+        }
+
+        /// <summary>
+        /// The Registry and Ordering strings of the CMap's CIDSystemInfo; null where absent.
+        /// </summary>
+        public string Registry { get; private set; }
+
+        public string Ordering { get; private set; }
+
+        private static string ReadSystemInfo(string data, string key)
+        {
+            System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(data, "/" + key + @"\s*\(([^)]*)\)");
+            return m.Success ? m.Groups[1].Value : null;
         }
 
         public IDictionary<int, int> ToUnicode
