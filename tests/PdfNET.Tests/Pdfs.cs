@@ -1,6 +1,9 @@
 using System.IO;
+using Xunit;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace PdfNET.Tests
 {
@@ -9,6 +12,18 @@ namespace PdfNET.Tests
     /// </summary>
     internal static class Pdfs
     {
+        /// <summary>
+        /// Each page's text, read back with the library's own reader PdfLL.
+        /// </summary>
+        public static string[] PageTexts(string path)
+        {
+            using (var reader = new PdfLL.PdfReader(path))
+            {
+                return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(reader.GetPages(),
+                    p => p.Contents.ExtractText(PdfLL.DecodeOptions.Default).RawText.ToString().Trim()));
+            }
+        }
+
         public static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "pdfnet-tests", Path.GetRandomFileName());

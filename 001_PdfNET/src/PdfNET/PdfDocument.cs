@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
 using iTextSharp.text.pdf;
 
 namespace PdfNET
@@ -59,6 +61,30 @@ namespace PdfNET
             {
                 AddEmbeddedFiles(kids.GetAsDict(i), files);
             }
+        }
+
+        /// <summary>
+        /// Stamps every page of the file in place with the demo text, when the licence does not
+        /// grant the features.
+        /// </summary>
+        internal static void StampIfNeeded(string file, Features features)
+        {
+            if (!PdfDemo.ShouldAddStamp(features))
+            {
+                return;
+            }
+
+            PdfReader pdfReader = new PdfReader(file);
+            MemoryStream stamped = new MemoryStream();
+            PdfStamper pdfStamper = new PdfStamper(pdfReader, stamped);
+            for (int page = 1; page <= pdfReader.NumberOfPages; page++)
+            {
+                iTextSharp.text.Rectangle size = pdfReader.GetPageSizeWithRotation(page);
+                PdfDemo.CreateDemo(features, pdfStamper.GetOverContent(page), new SizeF(size.Width, size.Height)).Apply();
+            }
+            pdfStamper.Close();
+            pdfReader.Close();
+            File.WriteAllBytes(file, stamped.ToArray());
         }
 
         public void Dispose()
