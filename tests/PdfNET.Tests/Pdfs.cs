@@ -36,6 +36,14 @@ namespace PdfNET.Tests
         /// </summary>
         public static string Write(string path, string[] pages, params (string name, byte[] data)[] attachments)
         {
+            return Write(path, pages, false, attachments);
+        }
+
+        /// <summary>
+        /// With <paramref name="outlines"/>, each page also gets a top-level outline titled with its text.
+        /// </summary>
+        public static string Write(string path, string[] pages, bool outlines, params (string name, byte[] data)[] attachments)
+        {
             using (var fs = new FileStream(path, FileMode.Create))
             {
                 var doc = new Document(PageSize.A4);
@@ -52,6 +60,10 @@ namespace PdfNET.Tests
                         doc.NewPage();
                     }
                     doc.Add(new Paragraph(pages[i]));
+                    if (outlines)
+                    {
+                        new PdfOutline(writer.DirectContent.RootOutline, new PdfDestination(PdfDestination.FIT), pages[i]);
+                    }
                 }
                 doc.Close();
             }

@@ -4,9 +4,11 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.IO;
+using System.util;
 
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+using Rectangle = iTextSharp.text.Rectangle;
 
 namespace PdfNET
 {
@@ -74,8 +76,8 @@ namespace PdfNET
         #region Private Methods
         /// <summary>
         /// Walks the tree from the builder and adds one outline per node, with each node linked to
-        /// the first page of its file. A key is the builder root combined with the node path minus
-        /// its leading backslash. The key must match a path recorded in fileToPage, or the indexer
+        /// the first page of its file. A key is the builder root joined by the builder's separator
+        /// to the node path minus its leading separator. The key must match a path recorded in fileToPage, or the indexer
         /// throws KeyNotFoundException.
         /// </summary>
         private void BuildBookmarks(
@@ -84,13 +86,13 @@ namespace PdfNET
             string root, 
             IList<BookmarkTreeNode> bookmarks, 
             Dictionary<string, int> fileToPage, 
-            Dictionary<string, ArrayList> fileToBookmark,
+            Dictionary<string, IList<INullValueDictionary<string, object>>> fileToBookmark,
             BookmarkTreeBuilder bld
             )
         {
             foreach (BookmarkTreeNode node in bookmarks)
             {
-                string key = Path.Combine(root, node.Path.TrimStart('\\'));
+                string key = root + bld.Separator + node.Path.TrimStart(bld.Separator);
                 int targetPage = fileToPage[key];
 
                 PdfDestination dest = new PdfDestination(PdfDestination.FIT);
@@ -110,7 +112,7 @@ namespace PdfNET
                     
                 PdfOutline newItem = new PdfOutline(parentOutl, action, title);
                
-                ArrayList bookmarks2 = fileToBookmark[key];
+                IList<INullValueDictionary<string, object>> bookmarks2 = fileToBookmark[key];
 
                 // A file's own bookmarks are attached only to leaf nodes, so a folder never
                 // repeats the bookmarks of the files below it.
@@ -124,17 +126,17 @@ namespace PdfNET
         }
 
         /// <summary>
-        /// Rebuilds outlines from the Hashtable list that SimpleBookmark produces. The entries are
+        /// Rebuilds outlines from the dictionary list that SimpleBookmark produces. The entries are
         /// expected to have their pages already shifted into the merged document.
         /// </summary>
-        internal void BuildSimpleOutlines(PdfWriter writer, PdfOutline parentOutline, ArrayList simpleOutlines)
+        internal void BuildSimpleOutlines(PdfWriter writer, PdfOutline parentOutline, IList<INullValueDictionary<string, object>> simpleOutlines)
         {
-            foreach (Hashtable hash in simpleOutlines)
+            foreach (INullValueDictionary<string, object> hash in simpleOutlines)
             {
                 BuildSimpleOutline(writer, parentOutline, hash);
             }
         }
-        private void BuildSimpleOutline(PdfWriter writer, PdfOutline parentOutline, Hashtable hash)
+        private void BuildSimpleOutline(PdfWriter writer, PdfOutline parentOutline, INullValueDictionary<string, object> hash)
         {
             // Only GoTo entries with a page and a non-empty title are rebuilt. Other actions are
             // dropped, and so are the children of any entry that is skipped.
@@ -163,7 +165,7 @@ namespace PdfNET
                             PdfAction action = PdfAction.GotoLocalPage(targetPage, dest, writer);
                             PdfOutline newItem = new PdfOutline(parentOutline, action, title);
 
-                            ArrayList kids = hash["Kids"] as ArrayList;
+                            IList<INullValueDictionary<string, object>> kids = hash["Kids"] as IList<INullValueDictionary<string, object>>;
                             if (kids != null)
                             {
                                 BuildSimpleOutlines(writer, newItem, kids);
@@ -200,7 +202,7 @@ namespace PdfNET
             // Keys are the FilePath values, so two entries with the same path share one slot and
             // the later one wins.
             Dictionary<string, int> fileToPage = new Dictionary<string, int>();
-            Dictionary<string, ArrayList> fileToBookmark = new Dictionary<string, ArrayList>();
+            Dictionary<string, IList<INullValueDictionary<string, object>>> fileToBookmark = new Dictionary<string, IList<INullValueDictionary<string, object>>>();
 
             OnProcessing(new PdfMergeProcessingEventArgs(PdfMergeProcessingType.Start, null));
             try
@@ -244,7 +246,7 @@ namespace PdfNET
                                 fs = new FileStream(destPdfFile, FileMode.Create);
                                 writer = new PdfCopy(document, fs);
 
-                                pex.Metadata.Apply(writer);
+                                pex.Apply(writer);
 
                                 document.Open();
 
@@ -281,7 +283,7 @@ namespace PdfNET
                                 // The bookmarks are read after reader.Close() in the finally block
                                 // above, so this depends on GetBookmark still working on a closed
                                 // reader.
-                                ArrayList bookmarks = SimpleBookmark.GetBookmark(reader);
+                                IList<INullValueDictionary<string, object>> bookmarks = SimpleBookmark.GetBookmark(reader);
                                 if (bookmarks != null)
                                 {
                                     // Source bookmarks use page numbers local to their file.
@@ -300,7 +302,7 @@ namespace PdfNET
                                 // BuildBookmarks throws on a tree node whose file had no title.
                                 fileToPage[file] = acumulativePageNumber;
 
-                                ArrayList bookmarks = SimpleBookmark.GetBookmark(reader);
+                                IList<INullValueDictionary<string, object>> bookmarks = SimpleBookmark.GetBookmark(reader);
                                 if (bookmarks != null && acumulativePageOffset != 0)
                                     SimpleBookmark.ShiftPageNumbers(bookmarks, acumulativePageOffset, null);
                                 fileToBookmark[file] = bookmarks;
@@ -323,6 +325,9 @@ namespace PdfNET
                     // back, stamped into a temporary stream, and then written over destPdfFile.
                     if (document != null)
                         document.Close();
+                    // The served iTextSharp leaves the output stream open when the document closes.
+                    if (fs != null)
+                        fs.Close();
                     if (dm != null)
                     {
                         PdfReader rd = new PdfReader(destPdfFile);
@@ -419,7 +424,7 @@ namespace PdfNET
             }
         }
         /// <summary>
-        /// A variant that collects bookmarks as SimpleBookmark Hashtables and assigns them all at
+        /// A variant that collects bookmarks as SimpleBookmark dictionaries and assigns them all at
         /// once through writer.Outlines. A titled file adds a single GoTo entry for its first page,
         /// and the file's own bookmarks are not added to it.
         /// </summary>
@@ -438,7 +443,7 @@ namespace PdfNET
                 PdfCopy writer = null;
                 PdfDemo dm = null;
 
-                ArrayList bookmarkMain = new ArrayList();
+                List<INullValueDictionary<string, object>> bookmarkMain = new List<INullValueDictionary<string, object>>();
                 try
                 {
                     int acumulativePageNumber = 1;
@@ -465,7 +470,7 @@ namespace PdfNET
                                 fs = new FileStream(destPdfFile, FileMode.Create);
                                 writer = new PdfCopy(document, fs);
 
-                                pex.Metadata.Apply(writer);
+                                pex.Apply(writer);
 
                                 document.Open();
 
@@ -490,7 +495,7 @@ namespace PdfNET
                         //build bookmarks
                         if (!String.IsNullOrEmpty(bookmark))
                         {
-                            Hashtable bm = new Hashtable();
+                            NullValueDictionary<string, object> bm = new NullValueDictionary<string, object>();
                             bm["Action"] = "GoTo";
                             // This uses the same "<page> Fit" format that BuildSimpleOutline
                             // parses. For example, a file starting at page 9 gives "9 Fit".
@@ -507,7 +512,7 @@ namespace PdfNET
                             PdfAction action = PdfAction.GotoLocalPage(acumulativePageNumber, dest, writer);
                             PdfOutline item = new PdfOutline(writer.RootOutline, action, bookmark);
 
-                            ArrayList bookmarks = SimpleBookmark.GetBookmark(reader);
+                            IList<INullValueDictionary<string, object>> bookmarks = SimpleBookmark.GetBookmark(reader);
                             if (bookmarks != null)
                             {
                                 if (acumulativePageOffset != 0)
@@ -531,6 +536,12 @@ namespace PdfNET
 
                     if (document != null)
                         document.Close();
+
+                    // The served iTextSharp leaves the output stream open when the document closes.
+
+                    if (fs != null)
+
+                        fs.Close();
 
                     if (dm != null)
                     {
@@ -642,9 +653,9 @@ namespace PdfNET
                 PdfCopy writer = null;
                 PdfDemo dm = null;
 
-                Hashtable folderBookmark = null;
-                ArrayList bookmarkMain = new ArrayList();
-                ArrayList bookmarkAux = new ArrayList();
+                NullValueDictionary<string, object> folderBookmark = null;
+                List<INullValueDictionary<string, object>> bookmarkMain = new List<INullValueDictionary<string, object>>();
+                List<INullValueDictionary<string, object>> bookmarkAux = new List<INullValueDictionary<string, object>>();
                 try
                 {
                     int acumulativePageNumber = 1;
@@ -671,7 +682,7 @@ namespace PdfNET
                                 fs = new FileStream(destPdfFile, FileMode.Create);
                                 writer = new PdfCopy(document, fs);
 
-                                pex.Metadata.Apply(writer);
+                                pex.Apply(writer);
 
                                 document.Open();
 
@@ -696,7 +707,7 @@ namespace PdfNET
                         //build bookmarks
                         if (!String.IsNullOrEmpty(bookmark))
                         {
-                            Hashtable bm = new Hashtable();
+                            NullValueDictionary<string, object> bm = new NullValueDictionary<string, object>();
                             bm["Action"] = "GoTo";
                             bm["Page"] = (acumulativePageNumber).ToString() + " Fit";
                             bm["Open"] = "false";
@@ -712,7 +723,7 @@ namespace PdfNET
                             PdfAction action = PdfAction.GotoLocalPage(acumulativePageNumber, dest, writer);
                             PdfOutline item = new PdfOutline(writer.RootOutline, action, bookmark);
 
-                            ArrayList bookmarks = SimpleBookmark.GetBookmark(reader);
+                            IList<INullValueDictionary<string, object>> bookmarks = SimpleBookmark.GetBookmark(reader);
                             if (bookmarks != null)
                             {
                                 if (acumulativePageOffset != 0)
@@ -744,6 +755,12 @@ namespace PdfNET
 
                     if (document != null)
                         document.Close();
+
+                    // The served iTextSharp leaves the output stream open when the document closes.
+
+                    if (fs != null)
+
+                        fs.Close();
 
                     if (dm != null)
                     {

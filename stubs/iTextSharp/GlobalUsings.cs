@@ -1,0 +1,4 @@
+// Stands in for the iTextSharp 4 type names that PdfNET calls and the served iTextSharp.LGPLv2.Core
+// renamed.
+global using ICC_Profile = iTextSharp.text.pdf.IccProfile;
+global using PdfICCBased = iTextSharp.text.pdf.PdfIccBased;
