@@ -44,9 +44,14 @@ namespace PdfNET.Tests
         /// </summary>
         public static string Write(string path, string[] pages, bool outlines, params (string name, byte[] data)[] attachments)
         {
+            return Write(path, PageSize.A4, pages, outlines, attachments);
+        }
+
+        public static string Write(string path, Rectangle size, string[] pages, bool outlines = false, params (string name, byte[] data)[] attachments)
+        {
             using (var fs = new FileStream(path, FileMode.Create))
             {
-                var doc = new Document(PageSize.A4);
+                var doc = new Document(size);
                 var writer = PdfWriter.GetInstance(doc, fs);
                 doc.Open();
                 foreach (var (name, data) in attachments)

@@ -25,21 +25,6 @@ namespace AddLayers
         Bottom
     }
 
-    //This is the position of the secondary pdf, taking the primary as a reference
-    class PointInPdf 
-    {
-        private float x;
-        private float y;
-
-        public float X
-        {
-            get { return x; }
-            set { x = value; }
-        }
-
-        public float Y { get; set; }
-    }
-
     /// <summary>
     /// Stamps pages of an overlay or underlay reader onto pages of the main reader through the main
     /// stamper; page numbers start at 1 in every document.

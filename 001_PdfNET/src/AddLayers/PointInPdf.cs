@@ -1,7 +1,8 @@
 namespace AddLayers
 {
     /// <summary>
-    /// A plain X/Y pair; both coordinates start at 0.
+    /// The position of the secondary pdf, taking the primary as a reference: a plain X/Y pair;
+    /// both coordinates start at 0.
     /// </summary>
     class PointInPdf
     {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using iTextSharp.text.pdf;
+using CMap = PdfLL.CMap;
 
 namespace PdfNET.Pdfa {
     

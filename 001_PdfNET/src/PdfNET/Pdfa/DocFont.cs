@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 using iTextSharp.text.pdf;
+using CMap = PdfLL.CMap;
 
 namespace PdfNET.Pdfa
 {
