@@ -290,6 +290,7 @@ namespace PdfNET
                 Document doc = null;
                 PdfWriter writer = null;
                 PdfDemo pdfDemo = null;                
+                FileStream output = null;
 
                 try
                 {
@@ -384,7 +385,7 @@ namespace PdfNET
                                             // before the first frame leaves no file to delete.
                                             writer = PdfWriter.GetInstance(
                                                 doc,
-                                                new FileStream(pdfFilePath, FileMode.Create));
+                                                output = new FileStream(pdfFilePath, FileMode.Create));
 
                                             pdfExportSettings.Apply(writer);
 
@@ -425,6 +426,11 @@ namespace PdfNET
 
                                             pdfDemo.Apply(writer.DirectContent, new SizeF(600, 600));
                                         }
+
+                                        if (stamp != null)
+                                        {
+                                            AddStamp(writer.DirectContent, stamp, doc.PageSize);
+                                        }
                                     }
                                 }
                                 finally
@@ -464,6 +470,11 @@ namespace PdfNET
 
                         doc.Close();
                     }
+                    // The served iTextSharp leaves the output stream open when the document closes.
+                    if (output != null)
+                    {
+                        output.Close();
+                    }
                 }
             }
             catch (Exception ex)
@@ -481,6 +492,34 @@ namespace PdfNET
 
                 throw new PdfConverterException("Conversion failed", ex);
             }
+        }
+
+        /// <summary>
+        /// Draws the stamp's text RelativeX and RelativeY mm in from the page corner that its
+        /// alignment names, or that far from the page's centre.
+        /// </summary>
+        private static void AddStamp(PdfContentByte cb, Stamp stamp, Rectangle page)
+        {
+            float width = page.Width / 72 * 25.4f;
+            float height = page.Height / 72 * 25.4f;
+            bool right = stamp.Align == StampAlignment.TopRight || stamp.Align == StampAlignment.BottomRigth;
+            bool bottom = stamp.Align == StampAlignment.BottomLeft || stamp.Align == StampAlignment.BottomRigth;
+
+            TextOptions opt = new TextOptions();
+            if (stamp.Align == StampAlignment.Center)
+            {
+                opt.X = width / 2 + stamp.RelativeX;
+                opt.Y = height / 2 + stamp.RelativeY;
+                opt.Align = TextAlign.Center;
+            }
+            else
+            {
+                opt.X = right ? width - stamp.RelativeX : stamp.RelativeX;
+                opt.Y = bottom ? height - stamp.RelativeY : stamp.RelativeY;
+                opt.Align = right ? TextAlign.Right : TextAlign.Left;
+                opt.AlignV = bottom ? TextAlignV.Bottom : TextAlignV.Top;
+            }
+            PdfDocument.AddText(cb, stamp.Text, opt, page.Height, true);
         }
 
 public void ImageToPdf(string imageFilePath, string pdfFilePath)
@@ -958,7 +997,7 @@ public void ImageToPdf(string imageFilePath, string pdfFilePath)
                     fontStream.Put(PdfName.LENGTH1, new PdfNumber(fontFile.Length));
                     PdfIndirectReference fontStreamRef = stp.Writer.AddToBody(fontStream).IndirectReference;
 
-                    PdfDictionary fontDescriptor = (fnt.BaseFont as TrueTypeFont).CreateFontDescriptor(fontStreamRef, "", null);
+                    PdfDictionary fontDescriptor = fnt.BaseFont.CreateFontDescriptor(fontStreamRef, "", null);
                     fontDict.Put(PdfName.FONTDESCRIPTOR, fontDescriptor);
                 }
             }
@@ -1211,7 +1250,7 @@ public void ImageToPdf(string imageFilePath, string pdfFilePath)
                 pex.CopyFrom(reader);
                 Metadata meta = pex.Metadata;
 
-                stp.MoreInfo = new Hashtable();
+                stp.MoreInfo = new System.util.NullValueDictionary<string, string>();
                 stp.MoreInfo.Add("Title", meta.Title);
                 stp.MoreInfo.Add("Subject", meta.Subject);
                 stp.MoreInfo.Add("Author", meta.Author);
@@ -1253,7 +1292,7 @@ public void ImageToPdf(string imageFilePath, string pdfFilePath)
             {
                 PdfStamper stp = new PdfStamper(reader, fs);
 
-                stp.MoreInfo = new Hashtable();
+                stp.MoreInfo = new System.util.NullValueDictionary<string, string>();
                 stp.MoreInfo.Add("Title", meta.Title);
                 stp.MoreInfo.Add("Subject", meta.Subject);
                 stp.MoreInfo.Add("Author", meta.Author);

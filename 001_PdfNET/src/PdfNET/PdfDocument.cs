@@ -63,6 +63,87 @@ namespace PdfNET
             }
         }
 
+        public static float MmToPoint(float mm)
+        {
+            return mm / 25.4f * 72;
+        }
+
+        /// <summary>
+        /// Draws the text at the options' position, in mm from the page's top left corner, with its
+        /// font, size, alignment, colours, opacity, rotation and matrix; the font is embedded,
+        /// as a subset when <paramref name="subset"/> is set. The text's width, in mm, goes back
+        /// into the options.
+        /// </summary>
+        internal static void AddText(PdfContentByte cb, string text, TextOptions opt, float pageHeight, bool subset)
+        {
+            int style = (opt.Bold ? iTextSharp.text.Font.BOLD : 0) | (opt.Italic ? iTextSharp.text.Font.ITALIC : 0);
+            BaseFont font = FontCache.GetFont(opt.FontName, opt.UseWinansiEncoding ? BaseFont.CP1252 : BaseFont.IDENTITY_H, style).BaseFont;
+            font.Subset = subset;
+
+            float width = font.GetWidthPoint(text, opt.FontSize);
+            float ascent = font.GetAscentPoint(text, opt.FontSize);
+            float descent = font.GetDescentPoint(text, opt.FontSize);
+            opt.TextWidth = width / 72 * 25.4f;
+
+            float x = MmToPoint(opt.X);
+            float y = pageHeight - MmToPoint(opt.Y);
+            if (opt.AlignV == TextAlignV.Top)
+            {
+                y -= ascent;
+            }
+            else if (opt.AlignV == TextAlignV.Bottom)
+            {
+                y -= descent;
+            }
+
+            int align = opt.Align == TextAlign.Center ? PdfContentByte.ALIGN_CENTER : opt.Align == TextAlign.Right ? PdfContentByte.ALIGN_RIGHT : PdfContentByte.ALIGN_LEFT;
+            float left = opt.Align == TextAlign.Center ? -width / 2 : opt.Align == TextAlign.Right ? -width : 0;
+
+            cb.SaveState();
+            if (opt.Opacity < 1)
+            {
+                PdfGState state = new PdfGState();
+                state.FillOpacity = opt.Opacity;
+                state.StrokeOpacity = opt.Opacity;
+                cb.SetGState(state);
+            }
+            if (!opt.TM.IsEmpty)
+            {
+                cb.ConcatCtm(opt.TM.A, opt.TM.B, opt.TM.C, opt.TM.D, opt.TM.E, opt.TM.F);
+            }
+
+            // The background and the text turn together about the anchor point.
+            double angle = opt.Degree * Math.PI / 180;
+            float cos = (float)Math.Cos(angle), sin = (float)Math.Sin(angle);
+            cb.ConcatCtm(cos, sin, -sin, cos, x, y);
+            if (opt.FillBackColor.HasValue)
+            {
+                cb.SetColorFill(new iTextSharp.text.BaseColor(opt.FillBackColor.Value.ToArgb()));
+                cb.Rectangle(left, descent, width, ascent - descent);
+                cb.Fill();
+            }
+
+            cb.BeginText();
+            cb.SetFontAndSize(font, opt.FontSize);
+            cb.SetColorFill(new iTextSharp.text.BaseColor(opt.FillColor.ToArgb()));
+            if (opt.Outline)
+            {
+                cb.SetTextRenderingMode(PdfContentByte.TEXT_RENDER_MODE_FILL_STROKE);
+                cb.SetColorStroke(iTextSharp.text.BaseColor.Black);
+            }
+            cb.ShowTextAligned(align, text, 0, 0, 0);
+            cb.EndText();
+            cb.RestoreState();
+        }
+
+        internal static void AddTexts(PdfContentByte cb, string[] texts, TextOptions[] opts, float pageHeight, bool subset)
+        {
+            for (int i = 0; i < texts.Length; i++)
+            {
+                AddText(cb, texts[i], opts[i], pageHeight, subset);
+            }
+        }
+
         /// <summary>
         /// Stamps every page of the file in place with the demo text, when the licence does not
         /// grant the features.

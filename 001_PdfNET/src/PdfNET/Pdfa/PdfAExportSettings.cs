@@ -33,7 +33,7 @@ namespace PdfNET.Pdfa
             {
                 // PDF/A-1 is based on PDF 1.4, so only 1.4 and later versions are accepted; the
                 // base value is never set to anything lower.
-                if (value < PdfVersion.Version_1_4)
+                if (value < PdfVersion.Pdf14)
                 {
                     throw new ArgumentException("The PDF version is not supported");
                 }
