@@ -4,4 +4,4 @@ global using ICC_Profile = iTextSharp.text.pdf.IccProfile;
 global using PdfICCBased = iTextSharp.text.pdf.PdfIccBased;
 global using PRIndirectReference = iTextSharp.text.pdf.PrIndirectReference;
 global using PRStream = iTextSharp.text.pdf.PrStream;
-global using PRTokeniser = iTextSharp.text.pdf.PrTokeniser;
+global using PRAcroForm = iTextSharp.text.pdf.PrAcroForm;

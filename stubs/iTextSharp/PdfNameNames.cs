@@ -17,6 +17,7 @@ namespace iTextSharp.text.pdf
             public static PdfName BASEENCODING => PdfName.Baseencoding;
             public static PdfName BASEFONT => PdfName.Basefont;
             public static PdfName BM => PdfName.Bm;
+            public static PdfName ca_ => PdfName.CA_;
             public static PdfName CALRGB => PdfName.Calrgb;
             public static PdfName CAPHEIGHT => PdfName.Capheight;
             public static PdfName CCITTFAXDECODE => PdfName.Ccittfaxdecode;

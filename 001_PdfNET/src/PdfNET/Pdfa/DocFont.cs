@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 using iTextSharp.text.pdf;
-using CMap = PdfLL.CMap;
 
 namespace PdfNET.Pdfa
 {

@@ -175,7 +175,7 @@ namespace PdfNET.Pdfa
 			pex.Apply(stamper);
 
 			//metadata
-			var moreInfo = new Hashtable();
+			var moreInfo = new System.util.NullValueDictionary<string, string>();
 
 			foreach (string key in stamper.MoreInfo.Keys)
 				moreInfo[key] = stamper.MoreInfo[key];
@@ -2803,7 +2803,7 @@ namespace PdfNET.Pdfa
 		private void ValidateMetaDates()
 		{
 			if (stamper.MoreInfo == null)
-				stamper.MoreInfo = new Hashtable();
+				stamper.MoreInfo = new System.util.NullValueDictionary<string, string>();
 
 			if(reader.Info.ContainsKey("CreationDate"))
 			{

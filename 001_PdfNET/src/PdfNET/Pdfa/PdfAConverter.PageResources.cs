@@ -231,7 +231,7 @@ namespace PdfNET.Pdfa
                         {
                             // If DocumentFont cannot be built, df stays null and DocFont is still
                             // created and validated.
-                            df = new DocumentFont(dictFonts.Get(name) as PRIndirectReference);
+                            df = (DocumentFont)BaseFont.CreateFont(dictFonts.Get(name) as PRIndirectReference);
                         }
                         catch
                         {

@@ -1,0 +1,175 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using PdfNET.Pdfa;
+using Xunit;
+
+namespace PdfNET.Tests
+{
+    public class PdfATests
+    {
+        private readonly string dir = Pdfs.TempDir();
+
+        /// <summary>
+        /// A page of Helvetica text (a standard font, not embedded) over an RGB rectangle.
+        /// </summary>
+        private string Source()
+        {
+            string path = Path.Combine(dir, "source.pdf");
+            using (var fs = new FileStream(path, FileMode.Create))
+            {
+                var doc = new Document(PageSize.A4);
+                var writer = PdfWriter.GetInstance(doc, fs);
+                doc.AddTitle("Q3");
+                doc.Open();
+                PdfContentByte cb = writer.DirectContent;
+                cb.SetRgbColorFill(200, 30, 30);
+                cb.Rectangle(100, 500, 200, 100);
+                cb.Fill();
+                doc.Add(new Paragraph("Quarterly report"));
+                doc.Close();
+            }
+            return path;
+        }
+
+        /// <summary>
+        /// Runs the action while closing, from a timer on this thread, every window it opens (the
+        /// demo message box); gives how many were closed.
+        /// </summary>
+        private static int ClosingWindows(System.Action action)
+        {
+            int closed = 0;
+            using (var timer = new Timer { Interval = 200 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                    {
+                        form.Close();
+                        closed++;
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return closed;
+        }
+
+        private static void AssertPdfA(string pdf, string part, string conformance)
+        {
+            var reader = new iTextSharp.text.pdf.PdfReader(pdf);
+            try
+            {
+                string xmp = Encoding.UTF8.GetString(reader.Metadata);
+                // KeepOriginalMetadata (the default) keeps the source's title, in Info and XMP.
+                Assert.Equal("Q3", reader.Info["Title"]);
+                Assert.Contains("Q3", xmp);
+                Assert.Contains("<pdfaid:part>" + part + "</pdfaid:part>", xmp);
+                Assert.Contains("<pdfaid:conformance>" + conformance + "</pdfaid:conformance>", xmp);
+
+                PdfDictionary intent = reader.Catalog.GetAsArray(PdfName.Outputintents).GetAsDict(0);
+                Assert.IsType<PrStream>(iTextSharp.text.pdf.PdfReader.GetPdfObject(intent.Get(PdfName.Destoutputprofile)));
+
+                PdfDictionary fonts = reader.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Font);
+                Assert.NotEmpty(fonts.Keys);
+                foreach (PdfName name in fonts.Keys)
+                {
+                    var font = (PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(fonts.Get(name));
+                    PdfDictionary descendant = font.GetAsArray(PdfName.Descendantfonts)?.GetAsDict(0);
+                    PdfDictionary descriptor = (descendant ?? font).GetAsDict(PdfName.Fontdescriptor);
+                    Assert.True(descriptor != null && (descriptor.Get(PdfName.Fontfile) ?? descriptor.Get(PdfName.Fontfile2) ?? descriptor.Get(PdfName.Fontfile3)) != null,
+                        "font " + name + " is not embedded");
+                }
+            }
+            finally
+            {
+                reader.Close();
+            }
+        }
+
+        [Theory]
+        [InlineData(Conformance.PdfA1B, "1", "B")]
+        [InlineData(Conformance.PdfA2B, "2", "B")]
+        public void ConvertWritesAPdfAWithItsIdentificationOutputIntentAndEmbeddedFonts(Conformance level, string part, string conformance)
+        {
+            string source = Source();
+            string dest = Path.Combine(dir, "pdfa.pdf");
+
+            using (var converter = new PdfAConverter())
+            {
+                converter.SetConformance(level);
+                Assert.Equal(1, ClosingWindows(() => converter.Convert(source, dest)));
+                Assert.DoesNotContain(converter.Errors, e => !e.Warning && !e.Corrected);
+            }
+
+            AssertPdfA(dest, part, conformance);
+            string text = Pdfs.PageTexts(dest)[0];
+            Assert.Contains("Quarterly report", text);
+            Assert.Contains(License.GetDemoText(), text);
+        }
+
+        [Fact]
+        public void AMissingSourceFailsWithTheConvertersException()
+        {
+            using (var converter = new PdfAConverter())
+            {
+                var error = Assert.Throws<PdfAException>(() => converter.Convert(Path.Combine(dir, "missing.pdf"), Path.Combine(dir, "out.pdf")));
+                Assert.Equal(PdfAError.ConversionError, error.Error);
+            }
+            Assert.False(File.Exists(Path.Combine(dir, "out.pdf")));
+        }
+
+        /// <summary>
+        /// The source with a transparency group and an additional action on its page.
+        /// </summary>
+        private string SourceWithGroupAndAction()
+        {
+            string path = Path.Combine(dir, "group.pdf");
+            var reader = new iTextSharp.text.pdf.PdfReader(Source());
+            using (var fs = new FileStream(path, FileMode.Create))
+            {
+                var stamper = new PdfStamper(reader, fs);
+                PdfDictionary page = reader.GetPageN(1);
+                var group = new PdfDictionary(PdfName.Group);
+                group.Put(PdfName.S, PdfName.Transparency);
+                page.Put(PdfName.Group, group);
+                var aa = new PdfDictionary();
+                aa.Put(PdfName.O, PdfAction.JavaScript("app.alert('open');", stamper.Writer));
+                page.Put(PdfName.Aa, aa);
+                stamper.Close();
+            }
+            reader.Close();
+            return path;
+        }
+
+        [Fact]
+        public void FindingsAreCorrectedWhereTheOptionsAllowAndReportedWhereNot()
+        {
+            string source = SourceWithGroupAndAction();
+
+            using (var converter = new PdfAConverter())
+            {
+                ClosingWindows(() => converter.Convert(source, Path.Combine(dir, "mended.pdf")));
+                Assert.Contains(converter.Errors, e => e.Error == PdfAError.TransparencyGroup && e.Corrected);
+                Assert.Contains(converter.Errors, e => e.Error == PdfAError.PageAdditionalAction && e.Corrected);
+            }
+            var mended = new iTextSharp.text.pdf.PdfReader(Path.Combine(dir, "mended.pdf"));
+            Assert.Null(mended.GetPageN(1).Get(PdfName.Group));
+            Assert.Null(mended.GetPageN(1).Get(PdfName.Aa));
+            mended.Close();
+
+            using (var converter = new PdfAConverter())
+            {
+                converter.ConverterOptions.OtherOptions.RemoveTransparency = false;
+                converter.ConverterOptions.OtherOptions.RemoveAdditionalActions = false;
+                ClosingWindows(() => converter.Convert(source, Path.Combine(dir, "kept.pdf")));
+                Assert.Contains(converter.Errors, e => e.Error == PdfAError.TransparencyGroup && !e.Corrected);
+                Assert.Contains(converter.Errors, e => e.Error == PdfAError.PageAdditionalAction && !e.Corrected);
+            }
+        }
+    }
+}
