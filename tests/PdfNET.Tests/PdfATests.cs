@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Windows.Forms;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using PdfNET.Pdfa;
@@ -34,29 +33,6 @@ namespace PdfNET.Tests
                 doc.Close();
             }
             return path;
-        }
-
-        /// <summary>
-        /// Runs the action while closing, from a timer on this thread, every window it opens (the
-        /// demo message box); gives how many were closed.
-        /// </summary>
-        private static int ClosingWindows(System.Action action)
-        {
-            int closed = 0;
-            using (var timer = new Timer { Interval = 200 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-                    {
-                        form.Close();
-                        closed++;
-                    }
-                };
-                timer.Start();
-                action();
-            }
-            return closed;
         }
 
         private static void AssertPdfA(string pdf, string part, string conformance)
@@ -102,7 +78,7 @@ namespace PdfNET.Tests
             using (var converter = new PdfAConverter())
             {
                 converter.SetConformance(level);
-                Assert.Equal(1, ClosingWindows(() => converter.Convert(source, dest)));
+                Assert.Equal(1, Pdfs.ClosingWindows(() => converter.Convert(source, dest)));
                 Assert.DoesNotContain(converter.Errors, e => !e.Warning && !e.Corrected);
             }
 
@@ -153,7 +129,7 @@ namespace PdfNET.Tests
 
             using (var converter = new PdfAConverter())
             {
-                ClosingWindows(() => converter.Convert(source, Path.Combine(dir, "mended.pdf")));
+                Pdfs.ClosingWindows(() => converter.Convert(source, Path.Combine(dir, "mended.pdf")));
                 Assert.Contains(converter.Errors, e => e.Error == PdfAError.TransparencyGroup && e.Corrected);
                 Assert.Contains(converter.Errors, e => e.Error == PdfAError.PageAdditionalAction && e.Corrected);
             }
@@ -166,7 +142,7 @@ namespace PdfNET.Tests
             {
                 converter.ConverterOptions.OtherOptions.RemoveTransparency = false;
                 converter.ConverterOptions.OtherOptions.RemoveAdditionalActions = false;
-                ClosingWindows(() => converter.Convert(source, Path.Combine(dir, "kept.pdf")));
+                Pdfs.ClosingWindows(() => converter.Convert(source, Path.Combine(dir, "kept.pdf")));
                 Assert.Contains(converter.Errors, e => e.Error == PdfAError.TransparencyGroup && !e.Corrected);
                 Assert.Contains(converter.Errors, e => e.Error == PdfAError.PageAdditionalAction && !e.Corrected);
             }

@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
@@ -19,9 +21,31 @@ namespace PdfNET.Tests
         {
             using (var reader = new PdfLL.PdfReader(path))
             {
-                return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(reader.GetPages(),
-                    p => p.Contents.ExtractText(PdfLL.DecodeOptions.Default).RawText.ToString().Trim()));
+                return reader.GetPages().Select(p => p.Contents.ExtractText(PdfLL.DecodeOptions.Default).RawText.ToString().Trim()).ToArray();
             }
+        }
+
+        /// <summary>
+        /// Runs the action while closing, from a timer on this thread, every window it opens (the
+        /// demo message box); gives how many were closed.
+        /// </summary>
+        public static int ClosingWindows(System.Action action)
+        {
+            int closed = 0;
+            using (var timer = new Timer { Interval = 200 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                    {
+                        form.Close();
+                        closed++;
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return closed;
         }
 
         public static string TempDir()
