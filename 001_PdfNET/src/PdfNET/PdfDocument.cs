@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.util;
 using iTextSharp.text.pdf;
 
 namespace PdfNET
@@ -13,15 +14,98 @@ namespace PdfNET
     {
         private PdfReader reader;
         private PdfStamper stamper;
+        private PdfTempStream changed;
+
+        /// <summary>
+        /// The document's own optional content groups, by name; null when read only.
+        /// </summary>
+        internal INullValueDictionary<string, PdfLayer> existingLayers;
 
         private PdfDocument(PdfReader reader)
         {
             this.reader = reader;
         }
 
+        /// <summary>
+        /// Opens the file to read, or, unless read only, to change and Save.
+        /// </summary>
         public static PdfDocument Open(string path, bool readOnly)
         {
-            return new PdfDocument(new PdfReader(path));
+            PdfDocument doc = new PdfDocument(new PdfReader(path));
+            if (!readOnly)
+            {
+                doc.changed = new PdfTempStream();
+                doc.stamper = new PdfStamper(doc.reader, doc.changed);
+                doc.existingLayers = doc.stamper.GetPdfLayers();
+            }
+            return doc;
+        }
+
+        /// <summary>
+        /// Writes the changed document; the document is done with after that.
+        /// </summary>
+        public void Save(string path)
+        {
+            stamper.Writer.CloseStream = false;
+            stamper.Close();
+            changed.CopyTo(path);
+        }
+
+        /// <summary>
+        /// A new layer on the page; see Layer.BeginLayer.
+        /// </summary>
+        public Layer AddLayer(string title, int pageNr)
+        {
+            return new Layer(title, this, pageNr);
+        }
+
+        internal PdfReader GetReader()
+        {
+            return reader;
+        }
+
+        internal PdfWriter GetWriter()
+        {
+            return stamper == null ? null : stamper.Writer;
+        }
+
+        internal PdfStamper GetStamper()
+        {
+            return stamper;
+        }
+
+        internal PdfContentByte GetDirectContent(int pageNr)
+        {
+            return stamper.GetOverContent(pageNr);
+        }
+
+        internal SizeF GetPageSize(int pageNr, bool withRotation)
+        {
+            iTextSharp.text.Rectangle size = withRotation ? reader.GetPageSizeWithRotation(pageNr) : reader.GetPageSize(pageNr);
+            return new SizeF(size.Width, size.Height);
+        }
+
+        internal SizeF GetPageSizeMM(int pageNr, bool withRotation)
+        {
+            SizeF size = GetPageSize(pageNr, withRotation);
+            return new SizeF(size.Width / 72 * 25.4f, size.Height / 72 * 25.4f);
+        }
+
+        internal int GetPageRotation(int pageNr)
+        {
+            return reader.GetPageRotation(pageNr);
+        }
+
+        /// <summary>
+        /// The page of the reader as a template of the writer; rotate tells that the page is turned
+        /// a quarter, landscape that it shows wider than high.
+        /// </summary>
+        internal static PdfTemplate CreateTemplateFromFile(PdfReader reader, PdfWriter writer, int pageNr, out bool rotate, out bool landscape)
+        {
+            rotate = reader.GetPageRotation(pageNr) % 180 != 0;
+            iTextSharp.text.Rectangle size = reader.GetPageSizeWithRotation(pageNr);
+            landscape = size.Width > size.Height;
+            return writer.GetImportedPage(reader, pageNr);
         }
 
         /// <summary>
@@ -171,6 +255,10 @@ namespace PdfNET
         public void Dispose()
         {
             reader.Close();
+            if (changed != null)
+            {
+                changed.Dispose();
+            }
         }
     }
 }
