@@ -77,8 +77,8 @@ namespace PdfNET
         /// <summary>
         /// Walks the tree from the builder and adds one outline per node, with each node linked to
         /// the first page of its file. A key is the builder root joined by the builder's separator
-        /// to the node path minus its leading separator. The key must match a path recorded in fileToPage, or the indexer
-        /// throws KeyNotFoundException.
+        /// to the node path minus its leading separator. The key must match a path recorded in
+        /// fileToPage, or the indexer throws KeyNotFoundException.
         /// </summary>
         private void BuildBookmarks(
             PdfWriter writer, 
@@ -538,9 +538,7 @@ namespace PdfNET
                         document.Close();
 
                     // The served iTextSharp leaves the output stream open when the document closes.
-
                     if (fs != null)
-
                         fs.Close();
 
                     if (dm != null)
@@ -757,9 +755,7 @@ namespace PdfNET
                         document.Close();
 
                     // The served iTextSharp leaves the output stream open when the document closes.
-
                     if (fs != null)
-
                         fs.Close();
 
                     if (dm != null)
