@@ -124,16 +124,18 @@ namespace PdfNET.Tests
         }
 
         [Fact]
-        public void ImagesToPdfGivesAPageForEachImageAndEachTiffFrameWithTheStamp()
+        public void ImagesToPdfGivesAPageForEachImageAndEachTiffFrameWithBothStamps()
         {
             string png = MakeImage("c.png", 200, 100, ImageFormat.Png);
+            string jpg = MakeImage("c.jpg", 120, 90, ImageFormat.Jpeg);
             string tiff = MakeTiff("d.tif", 2);
             string pdf = Path.Combine(dir, "c.pdf");
 
-            new PdfConverter().ImagesToPdf(new[] { png, tiff }, pdf, new Stamp("Approved", StampAlignment.BottomRigth) { RelativeX = 5, RelativeY = 5 });
+            new PdfConverter().ImagesToPdf(new[] { png, jpg, tiff }, pdf, new Stamp("Approved", StampAlignment.BottomRigth) { RelativeX = 5, RelativeY = 5 });
 
-            Assert.Equal(new[] { new[] { 200f, 100f }, new[] { 100f, 80f }, new[] { 150f, 80f } }, PageSizes(pdf));
+            Assert.Equal(new[] { new[] { 200f, 100f }, new[] { 120f, 90f }, new[] { 100f, 80f }, new[] { 150f, 80f } }, PageSizes(pdf));
             Assert.All(Pdfs.PageTexts(pdf), t => Assert.Contains("Approved", t));
+            Assert.All(Pdfs.PageTexts(pdf), t => Assert.Contains(License.GetDemoText(), t));
         }
 
         [Fact]

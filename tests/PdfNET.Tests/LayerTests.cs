@@ -122,7 +122,7 @@ namespace PdfNET.Tests
         public void AttachmentsAreRenamedDescribedAndRelated()
         {
             string source = Pdfs.Write(Path.Combine(dir, "invoice.pdf"), new[] { "Invoice" },
-                ("a.xml", Encoding.UTF8.GetBytes("<a/>")), ("b.txt", Encoding.UTF8.GetBytes("b")));
+                ("a.xml", Encoding.UTF8.GetBytes("<a/>")), ("账单.xml", Encoding.UTF8.GetBytes("<c/>")), ("b.txt", Encoding.UTF8.GetBytes("b")));
             string output = Path.Combine(dir, "changed.pdf");
 
             using (PdfDocument doc = PdfDocument.Open(source, false))
@@ -138,7 +138,9 @@ namespace PdfNET.Tests
             using (PdfDocument doc = PdfDocument.Open(output, true))
             {
                 var files = doc.GetEmbeddedFiles();
-                Assert.Equal(new[] { "b.txt", "factur-x.xml" }, files.Select(f => f.Name).OrderBy(n => n));
+                // A key outside PDFDocEncoding is written as UTF-16 text.
+                Assert.Equal(new[] { "b.txt", "factur-x.xml", "账单.xml" }, files.Select(f => f.Name).OrderBy(n => n, System.StringComparer.Ordinal));
+                Assert.Equal(Encoding.UTF8.GetBytes("<c/>"), files.Single(f => f.Name == "账单.xml").GetStreamBytes());
                 EmbeddedFile file = files.Single(f => f.Name == "factur-x.xml");
                 Assert.Equal(Encoding.UTF8.GetBytes("<a/>"), file.GetStreamBytes());
             }

@@ -12,6 +12,9 @@ namespace PdfNET.Tests
             try
             {
                 License.UnlockDemo("Test copy");
+                License.UnlockDemo("");
+                License.UnlockDemo(" ");
+                License.UnlockDemo(null);
                 PdfDocument.StampIfNeeded(pdf, Features.PdfExport);
             }
             finally

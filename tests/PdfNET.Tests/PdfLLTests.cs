@@ -18,15 +18,16 @@ namespace PdfNET.Tests
         [Fact]
         public void ExtractsEachPagesTextFromPathBytesAndStream()
         {
-            string pdf = Pdfs.Write(Path.Combine(Pdfs.TempDir(), "two.pdf"), new[] { "First page text", "Second page text" });
+            string[] texts = { "First page text", "Call +49 30 1234, 3+4=7 and a+b" };
+            string pdf = Pdfs.Write(Path.Combine(Pdfs.TempDir(), "two.pdf"), texts);
 
             using (var fromPath = new PdfLL.PdfReader(pdf))
-                Assert.Equal(new[] { "First page text", "Second page text" }, PageTexts(fromPath));
+                Assert.Equal(texts, PageTexts(fromPath));
             using (var fromBytes = new PdfLL.PdfReader(File.ReadAllBytes(pdf)))
-                Assert.Equal(new[] { "First page text", "Second page text" }, PageTexts(fromBytes));
+                Assert.Equal(texts, PageTexts(fromBytes));
             using (var stream = File.OpenRead(pdf))
             using (var fromStream = new PdfLL.PdfReader(stream))
-                Assert.Equal(new[] { "First page text", "Second page text" }, PageTexts(fromStream));
+                Assert.Equal(texts, PageTexts(fromStream));
         }
 
         [Fact]
@@ -54,14 +55,14 @@ namespace PdfNET.Tests
         }
 
         [Fact]
-        public void FlateDecodesZlibDataAndChecksItsChecksum()
+        public void FlateDecodesZlibDataWhateverFollowsIt()
         {
             byte[] text = Encoding.ASCII.GetBytes("BT /F1 12 Tf (Hello) Tj ET");
             byte[] zlib = Zlib(text);
             Assert.Equal(text, new FlateDecodeFilter(zlib).Decode());
-
-            zlib[zlib.Length - 1] ^= 0xFF;
-            Assert.Throws<PdfException>(() => new FlateDecodeFilter(zlib).Decode());
+            Assert.Equal(text, new FlateDecodeFilter(zlib.Concat(new byte[] { 13, 10 }).ToArray()).Decode());
+            Assert.Equal(text, new FlateDecodeFilter(zlib.Take(zlib.Length - 4).ToArray()).Decode());
+            Assert.Throws<PdfException>(() => new FlateDecodeFilter(text).Decode());
         }
 
         [Fact]

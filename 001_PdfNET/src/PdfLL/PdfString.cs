@@ -81,7 +81,7 @@ namespace PdfLL
 			    // Each code is cut to its low byte before decoding.
 			    byteArr[i] = (byte) raw[i];
 		    }		  
-		    return Encoding.UTF7.GetString(byteArr);
+		    return Encoding.GetEncoding(28591).GetString(byteArr);
 	    }
 
 	    internal PdfString (int[] rawBytes, bool hex)

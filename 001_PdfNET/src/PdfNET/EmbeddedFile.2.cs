@@ -89,7 +89,7 @@ namespace PdfNET
         {
             // Reflects the name object passed in at construction, not a name set later by
             // ChangeName.
-            get { return objName.ToString(); }
+            get { return objName is PdfString s ? s.ToUnicodeString() : objName.ToString(); }
         }
 
         public string MimeType

@@ -304,9 +304,6 @@ namespace PdfNET
                         bool tiffInput = ext == "tif" || ext == "tiff";
 
                         bool parseSuccess = false;
-                        // The demo object is reset for each file. It is only ever created together
-                        // with the document, on the first file's first frame.
-                        pdfDemo = null;
 
                         // try to open the image e.g., .BMP/.GIF/.JPEG/.PNG                    
                         try

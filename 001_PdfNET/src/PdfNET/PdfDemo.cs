@@ -69,9 +69,15 @@ namespace PdfNET
             return demoText;
         }
 
+        /// <summary>
+        /// A blank or null text leaves the demo text as it is.
+        /// </summary>
         public static void SetText(string text)
         {
-            demoText = text;
+            if (!string.IsNullOrWhiteSpace(text))
+            {
+                demoText = text;
+            }
         }
 
         public void EnableSubset()
