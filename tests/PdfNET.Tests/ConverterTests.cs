@@ -109,7 +109,7 @@ namespace PdfNET.Tests
             string jpg = MakeImage("b.jpg", 120, 90, ImageFormat.Jpeg);
             var output = new MemoryStream();
             var converter = new PdfConverter();
-            converter.PdfExportSettings.Version = PdfVersion.PdfA1B;
+            converter.PdfExportSettings.Version = PdfVersion.PdfA2B;
 
             using (var input = File.OpenRead(jpg))
                 converter.ImageToPdf(input, output);
@@ -118,7 +118,9 @@ namespace PdfNET.Tests
             File.WriteAllBytes(pdf, output.ToArray());
             Assert.Equal(new[] { new[] { 120f, 90f } }, PageSizes(pdf));
             var reader = new iTextSharp.text.pdf.PdfReader(pdf);
-            Assert.Contains("<pdfaid:part>1</pdfaid:part>", System.Text.Encoding.UTF8.GetString(reader.Metadata));
+            string xmp = System.Text.Encoding.UTF8.GetString(reader.Metadata);
+            Assert.Contains("<pdfaid:part>2</pdfaid:part>", xmp);
+            Assert.Contains("<pdfaid:conformance>B</pdfaid:conformance>", xmp);
             Assert.NotNull(reader.Catalog.GetAsArray(iTextSharp.text.pdf.PdfName.Outputintents));
             reader.Close();
         }

@@ -242,7 +242,7 @@ namespace PdfNET
                         if (PdfExportSettings.Version >= PdfVersion.PdfA1B)
                         {
                             // XMP has to be created before doc.Close, which finishes the output.
-                            writer.CreateXmpMetadata();
+                            writer.CreatePdfAXmpMetadata();
                         }
 
                         doc.Close();
@@ -462,7 +462,7 @@ namespace PdfNET
                     {
                         if (PdfExportSettings.Version >= PdfVersion.PdfA1B)
                         {
-                            writer.CreateXmpMetadata();
+                            writer.CreatePdfAXmpMetadata();
                         }
 
                         doc.Close();
@@ -675,7 +675,7 @@ public void ImageToPdf(string imageFilePath, string pdfFilePath)
                             }
 
                             writer.Flush();
-                            writer.CreateXmpMetadata();                            
+                            writer.CreatePdfAXmpMetadata();                            
                             // This keeps doc.Close from closing bufStream, which CopyTo still
                             // reads afterwards.
                             writer.CloseStream = false;                            
@@ -1202,7 +1202,7 @@ public void ImageToPdf(string imageFilePath, string pdfFilePath)
                 CopyEmbeddedFiles(writer, reader);                 
                 
                 // XMP metadata has to be created before doc.Close, which finishes the file.
-                writer.CreateXmpMetadata();
+                writer.CreatePdfAXmpMetadata();
                 doc.Close();
                 // The reader is closed before src is overwritten.
                 reader.Close();
