@@ -44,6 +44,7 @@ namespace PdfNET.Tests
                 pages.BeginLayer();
                 pages.AddDocument(guest, 1);
                 pages.AddDocument(guestDoc, 1);
+                pages.AddImage(Picture(), new RectangleF(60, 50, 40, 20), "A second box");
                 pages.AddLinkToLayer("Show notes", new LayerLinkOptions { X = 10, Y = 20, Width = 30, Height = 8 }, new[] { pages }, new[] { notes });
                 pages.EndLayer();
 
@@ -68,7 +69,23 @@ namespace PdfNET.Tests
             Assert.Contains("/Widget", subtypes);
             Assert.Contains("/Link", subtypes);
             string page2 = Encoding.ASCII.GetString(reader.GetPageContent(2));
-            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(page2, @"/\w+ Do").Count);
+            // The guest page twice and the picture.
+            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(page2, @"/\w+ Do").Count);
+
+            // Each picture with a text is a tagged span, found through its page's parent tree entry.
+            Assert.Equal("true", reader.Catalog.GetAsDict(PdfName.Markinfo).Get(PdfName.Marked).ToString());
+            PdfArray nums = reader.Catalog.GetAsDict(PdfName.Structtreeroot).GetAsDict(PdfName.Parenttree).GetAsArray(PdfName.Nums);
+            foreach (var (pageNr, text) in new[] { (1, "A green box"), (2, "A second box") })
+            {
+                int key = reader.GetPageN(pageNr).GetAsNumber(PdfName.Structparents).IntValue;
+                int at = Enumerable.Range(0, nums.Size / 2).Single(i => nums.GetAsNumber(2 * i).IntValue == key);
+                var span = (PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(nums.GetAsArray(2 * at + 1)[0]);
+                Assert.Equal(0, span.GetAsNumber(PdfName.K).IntValue);
+                Assert.Equal(text, span.GetAsString(PdfName.Alt).ToUnicodeString());
+                Assert.Equal(text, span.GetAsString(new PdfName("ActualText")).ToUnicodeString());
+                Assert.Equal(reader.GetPageOrigRef(pageNr).Number, span.GetAsIndirectObject(PdfName.Pg).Number);
+                Assert.Equal("/Part", span.GetAsDict(PdfName.P).GetAsName(PdfName.S).ToString());
+            }
             reader.Close();
         }
 

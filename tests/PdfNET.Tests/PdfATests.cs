@@ -47,6 +47,12 @@ namespace PdfNET.Tests
                 Assert.Contains("<pdfaid:part>" + part + "</pdfaid:part>", xmp);
                 Assert.Contains("<pdfaid:conformance>" + conformance + "</pdfaid:conformance>", xmp);
 
+                if (conformance == "A")
+                {
+                    Assert.Equal("true", reader.Catalog.GetAsDict(PdfName.Markinfo).Get(PdfName.Marked).ToString());
+                    Assert.NotNull(reader.Catalog.GetAsDict(PdfName.Structtreeroot));
+                }
+
                 PdfDictionary intent = reader.Catalog.GetAsArray(PdfName.Outputintents).GetAsDict(0);
                 Assert.IsType<PrStream>(iTextSharp.text.pdf.PdfReader.GetPdfObject(intent.Get(PdfName.Destoutputprofile)));
 
@@ -70,6 +76,7 @@ namespace PdfNET.Tests
         [Theory]
         [InlineData(Conformance.PdfA1B, "1", "B")]
         [InlineData(Conformance.PdfA2B, "2", "B")]
+        [InlineData(Conformance.PdfA1A, "1", "A")]
         public void ConvertWritesAPdfAWithItsIdentificationOutputIntentAndEmbeddedFonts(Conformance level, string part, string conformance)
         {
             string source = Source();
@@ -80,6 +87,11 @@ namespace PdfNET.Tests
                 converter.SetConformance(level);
                 Assert.Equal(1, Pdfs.ClosingWindows(() => converter.Convert(source, dest)));
                 Assert.DoesNotContain(converter.Errors, e => !e.Warning && !e.Corrected);
+                if (conformance == "A")
+                {
+                    // The source has no structure: the converter's own check reports it.
+                    Assert.Contains(converter.Errors, e => e.Error == PdfAError.CatalogStructTreeRootMissing && e.Warning);
+                }
             }
 
             AssertPdfA(dest, part, conformance);

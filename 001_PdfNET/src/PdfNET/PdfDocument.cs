@@ -46,6 +46,7 @@ namespace PdfNET
         /// </summary>
         public void Save(string path)
         {
+            stamper.WriteStructureTree();
             stamper.Writer.CloseStream = false;
             stamper.Close();
             changed.CopyTo(path);
@@ -76,6 +77,7 @@ namespace PdfNET
 
         internal PdfContentByte GetDirectContent(int pageNr)
         {
+            stamper.SetCurrentPage(pageNr);
             return stamper.GetOverContent(pageNr);
         }
 

@@ -211,7 +211,7 @@ namespace PdfNET
                     {
                         stamper.Writer.SetPdfVersion(PdfWriter.PDF_VERSION_1_4);
                         stamper.Writer.PDFXConformance = PdfWriter.PDFA1A;
-                        stamper.Writer.SetTagged();
+                        stamper.Writer.SetTagged2();
                         break;
                     }
                 case PdfVersion.PdfA1B:
@@ -224,7 +224,7 @@ namespace PdfNET
                     {
                         stamper.Writer.SetPdfVersion(PdfWriter.PDF_VERSION_1_4);
                         stamper.Writer.PDFXConformance = 5;
-                        stamper.Writer.SetTagged();
+                        stamper.Writer.SetTagged2();
                         break;
                     }
                 case PdfVersion.PdfA2B:
@@ -237,7 +237,7 @@ namespace PdfNET
                     {
                         stamper.Writer.SetPdfVersion(PdfWriter.PDF_VERSION_1_4);
                         stamper.Writer.PDFXConformance = 7;
-                        stamper.Writer.SetTagged();
+                        stamper.Writer.SetTagged2();
                         break;
                     }
                 case PdfVersion.PdfA3B:

@@ -241,6 +241,7 @@ namespace PdfNET.Pdfa
 			// The XMP is generated from the same moreInfo dates just written to Info, which keeps
 			// the two metadata copies in agreement.
 			stamper.XmpMetadata = os.ToArray();
+			stamper.WriteStructureTree();
 			stamper.Writer.CloseStream = false;
 			stamper.Close();
 
