@@ -119,16 +119,16 @@ namespace PdfNET.Tests
         [Fact]
         public void ALargerGuestIsScaledDownToTheHost()
         {
-            string a3 = Pdfs.Write(Path.Combine(dir, "a3.pdf"), PageSize.A3, new[] { "Guest 1" });
+            string large = Pdfs.Write(Path.Combine(dir, "large.pdf"), new Rectangle(1190, 1000), new[] { "Guest 1" });
             string wide = Pdfs.Write(Path.Combine(dir, "wide.pdf"), new Rectangle(918, 600), new[] { "Guest 1" });
             string tall = Pdfs.Write(Path.Combine(dir, "tall.pdf"), new Rectangle(300, 1000), new[] { "Guest 1" });
 
-            Assert.Equal((0, ""), Run("AddOverlay", main, a3, Path.Combine(dir, "o1.pdf"), "1", "1", "Bottom", "Left", "0", "0", "1"));
+            Assert.Equal((0, ""), Run("AddOverlay", main, large, Path.Combine(dir, "o1.pdf"), "1", "1", "Bottom", "Left", "0", "0", "1"));
             Assert.Equal((0, ""), Run("AddOverlay", main, wide, Path.Combine(dir, "o2.pdf"), "1", "1", "Top", "Left", "0", "0", "1"));
             Assert.Equal((0, ""), Run("AddOverlay", main, tall, Path.Combine(dir, "o3.pdf"), "1", "1", "Bottom", "Center", "0", "0", "1"));
 
-            // Both sides larger: scaled by the ratio of the heights.
-            Assert.Equal("0.70697 0 0 0.70697 0 0", Layers(Path.Combine(dir, "o1.pdf"))[0].cm);
+            // Both sides larger: each side scaled to the host's, 1190 x 1000 gives 595 x 842.
+            Assert.Equal("0.5 0 0 0.842 0 0", Layers(Path.Combine(dir, "o1.pdf"))[0].cm);
             // Only the width larger: scaled to the host's width, 918 x 600 gives 595 x 388.89.
             Assert.Equal("0.64815 0 0 0.64815 0 453.11", Layers(Path.Combine(dir, "o2.pdf"))[0].cm);
             // Only the height larger: scaled to the host's height, 300 x 1000 gives 252.6 x 842.

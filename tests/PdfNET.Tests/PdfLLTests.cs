@@ -73,22 +73,40 @@ namespace PdfNET.Tests
             Assert.Throws<PdfException>(() => new ASCII85DecodeFilter(Encoding.ASCII.GetBytes("9jqo{")).Decode());
         }
 
+        /// <summary>
+        /// A one-page PDF showing <paramref name="content"/> in the font dictionary <paramref name="font"/>
+        /// (object 5); a further object, such as a CMap stream, can follow as object 6.
+        /// </summary>
+        private static byte[] OnePage(string font, string content, string object6 = null)
+        {
+            string pdf = "%PDF-1.4\n1 0 obj <</Type/Catalog/Pages 2 0 R>> endobj\n" +
+                "2 0 obj <</Type/Pages/Kids[3 0 R]/Count 1>> endobj\n" +
+                "3 0 obj <</Type/Page/Parent 2 0 R/MediaBox[0 0 200 200]/Contents 4 0 R/Resources<</Font<</F1 5 0 R>>>>>> endobj\n" +
+                "4 0 obj <</Length " + content.Length + ">>\nstream\n" + content + "\nendstream\nendobj\n" +
+                "5 0 obj " + font + " endobj\n" + (object6 == null ? "" : "6 0 obj " + object6 + "\nendobj\n");
+            return Encoding.ASCII.GetBytes(pdf + Xref(pdf, object6 == null ? 5 : 6));
+        }
+
         [Fact]
         public void APageInAFontWithAToUnicodeCMapGivesItsTextThroughAFilterArray()
         {
             // The CMap stream is ASCII85 text holding zlib data: /Filter [/ASCII85Decode /FlateDecode].
             string cmap = ASCII85(Zlib(Encoding.ASCII.GetBytes("1 beginbfchar\n<01> <0048>\nendbfchar\n1 beginbfrange\n<02> <03> <0069>\nendbfrange\n")));
-            string content = "BT /F1 12 Tf 10 10 Td <010203> Tj ET";
-            string pdf = "%PDF-1.4\n1 0 obj <</Type/Catalog/Pages 2 0 R>> endobj\n" +
-                "2 0 obj <</Type/Pages/Kids[3 0 R]/Count 1>> endobj\n" +
-                "3 0 obj <</Type/Page/Parent 2 0 R/MediaBox[0 0 200 200]/Contents 4 0 R/Resources<</Font<</F1 5 0 R>>>>>> endobj\n" +
-                "4 0 obj <</Length " + content.Length + ">>\nstream\n" + content + "\nendstream\nendobj\n" +
-                "5 0 obj <</Type/Font/Subtype/Type1/BaseFont/Helvetica/ToUnicode 6 0 R>> endobj\n" +
-                "6 0 obj <</Length " + cmap.Length + "/Filter[/ASCII85Decode/FlateDecode]>>\nstream\n" + cmap + "\nendstream\nendobj\n";
-            pdf += Xref(pdf, 6);
-            using (var reader = new PdfLL.PdfReader(Encoding.ASCII.GetBytes(pdf)))
+            byte[] pdf = OnePage("<</Type/Font/Subtype/Type1/BaseFont/Helvetica/ToUnicode 6 0 R>>", "BT /F1 12 Tf 10 10 Td <010203> Tj ET",
+                "<</Length " + cmap.Length + "/Filter[/ASCII85Decode/FlateDecode]>>\nstream\n" + cmap + "\nendstream");
+            using (var reader = new PdfLL.PdfReader(pdf))
             {
                 Assert.Equal(new[] { "Hij" }, PageTexts(reader));
+            }
+        }
+
+        [Fact]
+        public void AnIdentityHFontWithoutToUnicodeGivesTwoByteCodes()
+        {
+            byte[] pdf = OnePage("<</Type/Font/Subtype/Type0/BaseFont/Arial/Encoding/Identity-H>>", "BT /F1 12 Tf 10 10 Td <00480069> Tj ET");
+            using (var reader = new PdfLL.PdfReader(pdf))
+            {
+                Assert.Equal(new[] { "Hi" }, PageTexts(reader));
             }
         }
 
@@ -126,12 +144,24 @@ namespace PdfNET.Tests
             var cmap = new CMap("/CIDSystemInfo << /Registry (Adobe) /Ordering (UCS) /Supplement 0 >> def\n" +
                 "1 begincodespacerange\n<00> <FF>\nendcodespacerange\n" +
                 "2 beginbfchar\n<01> <0048>\n<02> <0069>\nendbfchar\n" +
-                "1 beginbfrange\n<10> <12> <0041>\nendbfrange\n", true);
+                "3 beginbfchar\n<03> <00660069>\n<04> <D83DDE00>\n<05> <006600660069>\nendbfchar\n" +
+                "2 beginbfrange\n<10> <12> <0041>\n<20> <21> [<0058> <0059>]\nendbfrange\n", true);
 
             Assert.Equal("Adobe", cmap.Registry);
             Assert.Equal("UCS", cmap.Ordering);
             Assert.Equal("HiABC", cmap.Decode(new byte[] { 1, 2, 0x10, 0x11, 0x12 }));
+            // Several UTF-16 units for one code, and a range mapped to an array.
+            Assert.Equal("fi\U0001F600ffiXY", cmap.Decode(new byte[] { 3, 4, 5, 0x20, 0x21 }));
+            // A CID CMap writes its CIDs in decimal.
+            Assert.Equal("\u0014", new CMap("1 begincidchar\n<41> 20\nendcidchar\n", false).Decode(new byte[] { 0x41 }));
             Assert.Null(new CMap("1 beginbfchar\n<01> <0048>\nendbfchar\n", true).Registry);
+        }
+
+        [Fact]
+        public void TheParserReadsANumberAtTheStartOfItsStream()
+        {
+            var number = (PdfNumber)new Parser(new MemoryStream(Encoding.ASCII.GetBytes("42 ]"))).ReadObject();
+            Assert.Equal(42, number.IntegerValue);
         }
     }
 }

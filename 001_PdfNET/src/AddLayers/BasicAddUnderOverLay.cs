@@ -516,7 +516,7 @@ namespace AddLayers
                 //scaling down
                 if (sec.Width > main.Width && sec.Height > main.Height)
                 {
-                    float secWidthScaleFactor = main.Height / sec.Height;
+                    float secWidthScaleFactor = main.Width / sec.Width;
                     float secHeightScaleFactor = main.Height / sec.Height;
 
                     pip = GetCoordinates(main.Width, main.Height, sec.Width * secWidthScaleFactor, sec.Height * secHeightScaleFactor,

@@ -20,7 +20,7 @@ namespace PdfLL
             begincodespacerange = "begincodespacerange",
             endcodespacerange = "endcodespacerange";
 
-        private Dictionary<int, int> cidToUnicode = new Dictionary<int, int>();
+        private Dictionary<int, string> cidToUnicode = new Dictionary<int, string>();
         private bool toUnicode;
 
         private int HexToInt(string hex)
@@ -37,6 +37,15 @@ namespace PdfLL
             }
 
             return ret;
+        }
+
+        // A destination of one or more UTF-16 code units, four hex digits each: <00660069> gives "fi".
+        private string HexToText(string hex)
+        {
+            string text = "";
+            for (int i = 0; i < hex.Length; i += 4)
+                text += (char)HexToInt(hex.Substring(i, Math.Min(4, hex.Length - i)));
+            return text;
         }
 
         private CMap(bool toUnicode)
@@ -80,7 +89,7 @@ namespace PdfLL
 
                     if (group != GroupType.None)
                     {
-                        vals = line.Split(new char[] { ' ', '\t', '>' }, StringSplitOptions.RemoveEmptyEntries)
+                        vals = line.Split(new char[] { ' ', '\t', '>', '[', ']' }, StringSplitOptions.RemoveEmptyEntries)
                             .Select((a) => a.TrimStart(new char[] { '<' })).Select((a) => a.TrimEnd(new char[] { '>' }))
                             .Select((a) => a.Trim()).ToArray();
                     }
@@ -90,18 +99,20 @@ namespace PdfLL
                         case GroupType.Char:
                             if (vals.Length != 2)
                                 throw new InvalidOperationException();
-                            cidToUnicode[HexToInt(vals[0])] = HexToInt(vals[1]);
+                            cidToUnicode[HexToInt(vals[0])] = (toUnicode ? HexToText(vals[1]) : ((char)Int32.Parse(vals[1])).ToString());
                             break;
                         case GroupType.Range:
-                            if (vals.Length != 3)
+                            // A range maps to its first destination, counted up in its last unit, or
+                            // to an array of one destination for each code.
+                            if (vals.Length != 3 && vals.Length != HexToInt(vals[1]) - HexToInt(vals[0]) + 3)
                                 throw new InvalidOperationException();
                             int from = HexToInt(vals[0]);
                             int to = HexToInt(vals[1]);
-                            int code = (toUnicode ? HexToInt(vals[2]) : Int32.Parse(vals[2]));
+                            string code = (toUnicode ? HexToText(vals[2]) : ((char)Int32.Parse(vals[2])).ToString());
                             for (int i = from; i <= to; i++)
                             {
-                                cidToUnicode[i] = code;
-                                code++;
+                                cidToUnicode[i] = (vals.Length > 3 ? HexToText(vals[i - from + 2]) : code);
+                                code = code.Substring(0, code.Length - 1) + (char)(code[code.Length - 1] + 1);
                             }
                             break;
                         default:
@@ -134,7 +145,7 @@ namespace PdfLL
             return m.Success ? m.Groups[1].Value : null;
         }
 
-        public IDictionary<int, int> ToUnicode
+        public IDictionary<int, string> ToUnicode
         {
             get { return cidToUnicode; }
         }
@@ -151,7 +162,7 @@ namespace PdfLL
                 
                 if (this.ToUnicode.ContainsKey(cid))
                 {
-                    text += (char)this.ToUnicode[cid];
+                    text += this.ToUnicode[cid];
                 }
                 else
                 {
@@ -171,7 +182,7 @@ namespace PdfLL
                     int cid = HexToInt(h);
 
                     if (this.ToUnicode.ContainsKey(cid))
-                        text += (char)this.ToUnicode[cid];
+                        text += this.ToUnicode[cid];
                 }
             }
 
@@ -189,7 +200,7 @@ namespace PdfLL
 
                 if (this.ToUnicode.ContainsKey(cid))
                 {
-                    text += (char)this.ToUnicode[cid];
+                    text += this.ToUnicode[cid];
                 }
                 else
                 {
@@ -209,7 +220,7 @@ namespace PdfLL
                     int cid = HexToInt(h);
 
                     if (this.ToUnicode.ContainsKey(cid))
-                        text += (char)this.ToUnicode[cid];
+                        text += this.ToUnicode[cid];
                 }
             }
 

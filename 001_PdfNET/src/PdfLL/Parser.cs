@@ -697,8 +697,7 @@ namespace PdfLL
 		public bool IsEOLBeforeCurrent ()
 		{
 			string basee = Last (2);
-			// Looks at the two bytes just before the position; requires at least two bytes already
-			// read.
+			// Looks at the two bytes just before the position.
 			return (basee == CRLF || (basee [1] == '\n' || basee [1] == '\r'));
 		}
 
@@ -1023,11 +1022,11 @@ namespace PdfLL
 		{
 			long pos = Position;
 			try {
-				// Requires at least count bytes before the position; a negative position fails in
-				// the stream.
-				Position -= count;
+				// Near the start the array is padded with zero bytes in front rather than shortened.
+				int n = (int)Math.Min (count, Position);
+				Position -= n;
 				byte[] bytes = new byte[count];
-				Read (bytes, 0, count);
+				Read (bytes, count - n, n);
 
 				return (System.Text.Encoding.ASCII.GetString (bytes));
 			} finally {

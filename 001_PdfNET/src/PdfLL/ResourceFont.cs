@@ -150,7 +150,7 @@ namespace PdfLL
 			    return text;
 		    }
 
-		    if (encoding != null && encoding.IsName && encoding.Equals( PdfName.IdentityH ) && options != DecodeOptions.Default)
+		    if (encoding != null && encoding.IsName && encoding.Equals( PdfName.IdentityH ))
 		    {
 			    string text = "";
 			    // Two bytes form one code, high byte first, e.g. 0x00 0x41 gives 0x0041; an odd
