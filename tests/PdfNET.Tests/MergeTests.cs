@@ -73,6 +73,8 @@ namespace PdfNET.Tests
             var merge = new PdfMerge();
             foreach (string f in new[] { a, b, c })
                 merge.Add(new PdfMergeFile(f));
+            // A file without a title still has its node in the tree.
+            merge[1].Bookmark = "";
             var builder = new BookmarkTreeBuilder(new[] { a, b, c }, dir, '/')
             {
                 PdfToOrig = new Dictionary<string, string> { { c, "/in/Original.docx" } }
@@ -82,6 +84,20 @@ namespace PdfNET.Tests
             merge.Process(dest, builder);
 
             Assert.Equal("reports@1[a.pdf@1[A1@1],b.pdf@2],Original@3", Outlines(dest));
+        }
+
+        private static string Tree(BookmarkTreeNode[] nodes)
+        {
+            return string.Join(",", nodes.Select(n => n.Text + (n.Nodes.Count > 0 ? "[" + Tree(n.Nodes.ToArray()) + "]" : "")));
+        }
+
+        [Fact]
+        public void TheBuilderTitlesEachFolderByItsOwnPathAndTakesAnEmptyRoot()
+        {
+            var titles = new Dictionary<string, string> { { @"C:\R\A", "Folder A" }, { @"C:\R\A\B", "Folder B" }, { @"C:\R\A\B\c.pdf", "File C" } };
+
+            Assert.Equal("Folder A[Folder B[File C]],d.pdf", Tree(new BookmarkTreeBuilder(new[] { @"C:\R\A\B\c.pdf", @"C:\R\d.pdf" }, @"C:\R", titles).Build()));
+            Assert.Equal("a.pdf,x[b.pdf]", Tree(new BookmarkTreeBuilder(new[] { "a.pdf", "x/b.pdf" }, "/", '/').Build()));
         }
 
         [Fact]

@@ -127,7 +127,7 @@ namespace PdfLL
 	    }
 
         /// <summary>
-        /// Existing keys are always overwritten with the other value; copyNewItems decides whether
+        /// overwrite decides whether existing keys take the other value; copyNewItems decides whether
         /// absent keys are added.
         /// </summary>
         public void CopyFrom(PdfDictionary other, bool copyNewItems, bool overwrite)
@@ -139,7 +139,7 @@ namespace PdfLL
                     if (copyNewItems == true)
                         Add(key, other[key]);
                 }
-                else
+                else if (overwrite)
                 {
                     this[key] = other[key];
                 }

@@ -143,10 +143,12 @@ namespace PdfNET
 
                         try
                         {
-                            // Rebuilds the absolute path of the leaf and takes its directory so
-                            // that it matches a folder key in the bookmark dictionary.
+                            // Rebuilds the absolute path of the leaf and takes off one segment for
+                            // each level up to this node, so that it matches the folder's key in the
+                            // bookmark dictionary.
                             var s = Root.TrimEnd('\\') + '\\' + tn.Path.TrimStart('\\');
-                            s = Path.GetDirectoryName(s);
+                            for (var n = tn; n != node; n = n.ParentNode)
+                                s = s.Substring(0, s.LastIndexOf('\\'));
 
                             if (_dictBookmarks != null && _dictBookmarks.ContainsKey(s))
                             {
@@ -179,16 +181,17 @@ namespace PdfNET
             var orig = path;
             // Every occurrence of Root is removed, not just a leading one, so "C:\A\x.pdf" with
             // root "C:\A" becomes "\x.pdf".
-            path = path.Replace(Root, "");
+            if (Root.Length > 0)
+                path = path.Replace(Root, "");
             path = path.TrimEnd(this.Separator);
 
             var split = path.Split(new[] { Separator }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < split.Length; i++)
             {
                 BookmarkTreeNode newNode = new BookmarkTreeNode(split[i]);
-                // The lookup uses the full original path, so a matching entry renames every
-                // segment node created for this path, not just the leaf.
-                if (_dictBookmarks != null && _dictBookmarks.ContainsKey(orig))
+                // The lookup uses the full original path and renames the leaf; folders take their
+                // titles in AdjustPath.
+                if (i == split.Length - 1 && _dictBookmarks != null && _dictBookmarks.ContainsKey(orig))
                 {
                     newNode.Text = _dictBookmarks[orig];
                 }

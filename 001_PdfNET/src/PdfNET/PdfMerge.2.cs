@@ -272,7 +272,7 @@ namespace PdfNET
                         }
 
                         //build bookmarks
-                        if (!String.IsNullOrEmpty(bookmark))
+                        if (!String.IsNullOrEmpty(bookmark) || builder != null)
                         {
                             if (builder == null)
                             {
@@ -298,8 +298,8 @@ namespace PdfNET
                             }
                             else
                             {
-                                // Only files with a non-empty bookmark are recorded, so
-                                // BuildBookmarks throws on a tree node whose file had no title.
+                                // Every file is recorded, titled or not, since the tree has a node
+                                // for each path.
                                 fileToPage[file] = acumulativePageNumber;
 
                                 IList<INullValueDictionary<string, object>> bookmarks = SimpleBookmark.GetBookmark(reader);

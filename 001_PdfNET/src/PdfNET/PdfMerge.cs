@@ -277,7 +277,7 @@ namespace PdfNET
 							reader.Close();
 						}
 
-						if (!string.IsNullOrEmpty(bBookmark))
+						if (!string.IsNullOrEmpty(bBookmark) || builder != null)
 						{
 							if (builder == null)
 							{
