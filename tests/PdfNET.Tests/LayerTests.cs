@@ -92,7 +92,17 @@ namespace PdfNET.Tests
         [Fact]
         public void ALinkHidesTheLayersTheDocumentAlreadyHas()
         {
-            string source = Pdfs.Write(Path.Combine(dir, "source.pdf"), new[] { "First" });
+            // A form field whose name starts like a link's, without an action.
+            string source = Path.Combine(dir, "source.pdf");
+            using (var fs = new FileStream(source, FileMode.Create))
+            {
+                var document = new iTextSharp.text.Document();
+                var writer = iTextSharp.text.pdf.PdfWriter.GetInstance(document, fs);
+                document.Open();
+                document.Add(new iTextSharp.text.Paragraph("First"));
+                writer.AddAnnotation(new TextField(writer, new iTextSharp.text.Rectangle(10, 10, 100, 30), "fldNote").GetTextField());
+                document.Close();
+            }
             string once = Path.Combine(dir, "once.pdf");
             string twice = Path.Combine(dir, "twice.pdf");
             using (PdfDocument doc = PdfDocument.Open(source, false))
@@ -115,7 +125,7 @@ namespace PdfNET.Tests
 
             var reader = new iTextSharp.text.pdf.PdfReader(twice);
             var widget = reader.GetPageN(1).GetAsArray(PdfName.Annots).ArrayList
-                .Select(a => (PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(a)).Single(a => PdfName.Widget.Equals(a.GetAsName(PdfName.Subtype)));
+                .Select(a => (PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(a)).Single(a => a.Contains(PdfName.A));
             var state = widget.GetAsDict(PdfName.A).GetAsArray(PdfName.State).ArrayList
                 .Select(o => iTextSharp.text.pdf.PdfReader.GetPdfObject(o)).Select(o => o is PdfDictionary d ? d.GetAsString(PdfName.Name).ToUnicodeString() : o.ToString()).ToArray();
             reader.Close();

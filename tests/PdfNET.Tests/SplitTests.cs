@@ -94,6 +94,7 @@ namespace PdfNET.Tests
         [InlineData(null, "5,2", null, PdfSplitError.InvalidPageNumbers)]
         [InlineData(null, "3,3", null, PdfSplitError.InvalidPageNumbers)]
         [InlineData(null, "11", null, PdfSplitError.InvalidPageNumbers)]
+        [InlineData(null, "3,x", null, PdfSplitError.InvalidPageNumbers)]
         [InlineData(null, "3", "no-such-folder", PdfSplitError.InvalidDestinationFolder)]
         public void InvalidInputIsReportedInLastError(string file, string pageNumbers, string folder, PdfSplitError error)
         {

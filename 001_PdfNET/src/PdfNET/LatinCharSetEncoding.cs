@@ -55,7 +55,7 @@ namespace PdfNET
             encodings["WinAnsiEncoding"] = win;
             encodings["MacRomanEncoding"] = mac;
             encodings["StandardEncoding"] = std;
-            encodings["PDFDocEncoding"] = std;
+            encodings["PDFDocEncoding"] = pdf;
         }
 
         /// <summary>

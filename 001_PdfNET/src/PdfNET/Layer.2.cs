@@ -357,8 +357,8 @@ namespace PdfNET
                 w.AddAnnotation(annot, this.pageNr);
             }
 
-            // Every field named "fld" with a single widget also gets this layer added to the state
-            // array of its action.
+            // Every field named "fld" with a single widget and a state action also gets this layer
+            // added to the state array of its action.
             if ((PdfStamper)s != null)
                 //mark annots, created by PdfStamper
                 foreach (string fieldname in s.AcroFields.Fields.Keys)
@@ -370,9 +370,12 @@ namespace PdfNET
                         {
                             PdfDictionary ap = (PdfDictionary)fitem.widgets[0];
                             PdfDictionary normalN = (PdfDictionary)PdfReader.GetPdfObjectRelease(ap.Get(PdfName.A));
-                            PdfArray a = (PdfArray)PdfReader.GetPdfObjectRelease(normalN.Get(PdfName.STATE));
-                            a.Add(this.GetLayer().Ref);
-                            s.MarkUsedByCyvebex(ap);
+                            PdfArray a = normalN == null ? null : (PdfArray)PdfReader.GetPdfObjectRelease(normalN.Get(PdfName.STATE));
+                            if (a != null)
+                            {
+                                a.Add(this.GetLayer().Ref);
+                                s.MarkUsedByCyvebex(ap);
+                            }
                         }
                     }
                 }

@@ -411,7 +411,10 @@ namespace PdfNET
 					var pNameDict = fieldItem.widgets[0] as PdfDictionary;
 					var actDict = PdfReader.GetPdfObjectRelease(pNameDict.Get(PdfName.A)) as PdfDictionary;
 					
-					var stateArr = PdfReader.GetPdfObjectRelease(actDict.Get(PdfName.STATE)) as PdfArray;
+					var stateArr = actDict == null ? null : PdfReader.GetPdfObjectRelease(actDict.Get(PdfName.STATE)) as PdfArray;
+					// A field without a state action is left alone.
+					if (stateArr == null)
+						continue;
 
 					stateArr.Add(this.GetLayer().Ref);
 

@@ -124,11 +124,14 @@ namespace PdfNET.Interop
 
             var result = new List<int>();
             // Commas and semicolons both separate numbers, and empty entries are dropped, e.g. "3,
-            // 7;;10" gives 3, 7, 10. A non-numeric entry makes int.Parse throw.
+            // 7;;10" gives 3, 7, 10. A non-numeric or too large entry gives null.
             var split = this.PageNumbers.Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var s in split)
             {
-                result.Add(int.Parse(s.Trim()));
+                int pageNr;
+                if (!int.TryParse(s.Trim(), out pageNr))
+                    return null;
+                result.Add(pageNr);
             }
             return result.ToArray();
         }

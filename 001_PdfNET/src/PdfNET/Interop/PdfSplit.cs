@@ -78,7 +78,7 @@ namespace PdfNET.Interop
 
         /// <summary>
         /// Entries are separated by ',' or ';', empty entries are skipped and spaces trimmed; "3;
-        /// 5," gives [3, 5]. A non-numeric entry makes int.Parse throw instead of returning false.
+        /// 5," gives [3, 5]. A non-numeric or too large entry gives null.
         /// </summary>
         private int[] ParsePageNumbers()
         {
@@ -88,7 +88,10 @@ namespace PdfNET.Interop
             var list = new List<int>();
             foreach(var pageNrStr in PageNumbers.Split(new char[] { ',', ';' }, System.StringSplitOptions.RemoveEmptyEntries))
             {
-                list.Add(int.Parse(pageNrStr.Trim()));
+                int pageNr;
+                if (!int.TryParse(pageNrStr.Trim(), out pageNr))
+                    return null;
+                list.Add(pageNr);
             }
             return list.ToArray();
         }
