@@ -84,6 +84,8 @@ namespace PdfNET.Tests
 
             using (var converter = new PdfAConverter())
             {
+                // A level set before is replaced whole.
+                converter.SetConformance(Conformance.PdfA1A);
                 converter.SetConformance(level);
                 Assert.Equal(1, Pdfs.ClosingWindows(() => converter.Convert(source, dest)));
                 Assert.DoesNotContain(converter.Errors, e => !e.Warning && !e.Corrected);
@@ -92,12 +94,53 @@ namespace PdfNET.Tests
                     // The source has no structure: the converter's own check reports it.
                     Assert.Contains(converter.Errors, e => e.Error == PdfAError.CatalogStructTreeRootMissing && e.Warning);
                 }
+                else
+                {
+                    Assert.DoesNotContain(converter.Errors, e => e.Error == PdfAError.CatalogStructTreeRootMissing);
+                }
             }
 
             AssertPdfA(dest, part, conformance);
             string text = Pdfs.PageTexts(dest)[0];
             Assert.Contains("Quarterly report", text);
             Assert.Contains(License.GetDemoText(), text);
+        }
+
+        [Fact]
+        public void ASubsetCidFontGetsACidSetOfCidZeroAndTheCidsItShows()
+        {
+            string source = Path.Combine(dir, "cid.pdf");
+            BaseFont font = FontCache.GetFont("Arial", 12, false, false).BaseFont;
+            using (var fs = new FileStream(source, FileMode.Create))
+            {
+                var doc = new Document(PageSize.A4);
+                var writer = PdfWriter.GetInstance(doc, fs);
+                doc.Open();
+                writer.DirectContent.BeginText();
+                writer.DirectContent.SetFontAndSize(font, 12);
+                writer.DirectContent.ShowText("Hi");
+                writer.DirectContent.EndText();
+                doc.Close();
+            }
+            string dest = Path.Combine(dir, "cid-a.pdf");
+
+            using (var converter = new PdfAConverter())
+            {
+                Pdfs.ClosingWindows(() => converter.Convert(source, dest));
+                Assert.Contains(converter.Errors, e => e.Error == PdfAError.CIDSetMissing && e.Corrected);
+            }
+
+            var reader = new iTextSharp.text.pdf.PdfReader(dest);
+            var type0 = (PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(reader.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Font).Get(new PdfName("F1")));
+            var cidSet = (PrStream)iTextSharp.text.pdf.PdfReader.GetPdfObject(type0.GetAsArray(PdfName.Descendantfonts).GetAsDict(0).GetAsDict(PdfName.Fontdescriptor).Get(PdfName.Cidset));
+            byte[] bits = iTextSharp.text.pdf.PdfReader.GetStreamBytes(cidSet);
+            reader.Close();
+            // The source shows "Hi" as two two-byte codes, the CIDs of Identity-H.
+            var source1 = new iTextSharp.text.pdf.PdfReader(source);
+            string shown = System.Text.RegularExpressions.Regex.Match(Encoding.GetEncoding(28591).GetString(source1.GetPageContent(1)), @"\(([\s\S]{4})\)Tj").Groups[1].Value;
+            source1.Close();
+            int[] cids = { 0, shown[0] << 8 | shown[1], shown[2] << 8 | shown[3] };
+            Assert.Equal(cids.OrderBy(c => c), Enumerable.Range(0, bits.Length * 8).Where(c => (bits[c / 8] & 0x80 >> c % 8) != 0));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using iTextSharp.text.pdf;
 using CMap = PdfLL.CMap;
@@ -159,9 +160,9 @@ namespace PdfNET.Pdfa {
                 return true;
             }
 
-            // A subset name carries a tag before '+', for example "ABCDEF+Arial". A '+' at index 0
-            // does not count, because the test is > 0.
-            bool ss = BaseFontName.IndexOf('+') > 0;
+            // A subset name carries a tag before '+', for example "/ABCDEF+Arial". A '+' right
+            // after the slash does not count, because the test is > 1.
+            bool ss = BaseFontName.IndexOf('+') > 1;
             isSubset = ss;
 
             if (!fd.Contains(PdfName.TYPE)) {
@@ -317,8 +318,8 @@ namespace PdfNET.Pdfa {
                 }
                 PdfDictionary cidSystemInfo = PdfReader.GetPdfObjectRelease(fd.Get(PdfName.CIDSYSTEMINFO)) as PdfDictionary;
 
-                // A missing Registry or Ordering string throws a NullReferenceException, and the
-                // catch silently skips the comparison.
+                // A missing Registry or Ordering string throws a NullReferenceException, which is
+                // reported as a font dictionary error.
                 try {
                     string registry = cidSystemInfo.GetAsString(PdfName.REGISTRY).ToString();
                     string ordering = cidSystemInfo.GetAsString(PdfName.ORDERING).ToString();
@@ -328,7 +329,9 @@ namespace PdfNET.Pdfa {
                             AddError(PdfAError.FontEmbeddedIncorrect, "6.3.3.1", false);
                         }
                     }
-                } catch { }
+                } catch {
+                    AddError(PdfAError.FontDictionary, "6.3.3", false);
+                }
 
                 if (type == DocFontType.CID2) {
                     if (!fd.Contains(PdfName.CIDTOGIDMAP)) {
@@ -484,14 +487,15 @@ namespace PdfNET.Pdfa {
                                         // A number in /Differences sets the next code, and each
                                         // name after it takes that code and moves it on by one.
                                         // For example, [65 /A /B] gives 65→'A' and 66→'B'. Names
-                                        // with no Unicode mapping are skipped and do not move the
-                                        // code on.
+                                        // with no Unicode mapping are skipped but still take their
+                                        // code.
                                         code = (obj as PdfNumber).IntValue;
                                     } else if (obj.IsName()) {
                                         int[] charCodes = GlyphList.NameToUnicode(((obj as PdfName)).ToString().TrimStart('/'));
                                         if (charCodes != null && charCodes.Length > 0) {
-                                            encodingDiffs[code++] = (char)charCodes[0];
+                                            encodingDiffs[code] = (char)charCodes[0];
                                         }
+                                        code++;
                                     }
                                 }
                             }
@@ -638,13 +642,13 @@ namespace PdfNET.Pdfa {
         }
 
         /// <summary>
-        /// Above PDF/A-1a, /CIDSet is removed and missing-CIDSet errors are marked fixed. Otherwise
-        /// a CIDSet stream is added to CID fonts that lack one. A zero character count always
-        /// replaces any existing CIDSet with a one-byte stream.
+        /// Above PDF/A-1, /CIDSet is removed and missing-CIDSet errors are marked fixed. Otherwise
+        /// a CIDSet stream is added to CID fonts that lack one: one bit for each CID present, the
+        /// highest bit of the first byte for CID 0.
         /// </summary>
         public void SolveCID(PageResources pr, PdfName fontName) {
             try {
-                if (converter.conformance > Conformance.PdfA1A) {
+                if (converter.conformance > Conformance.PdfA1B) {
                     PdfDictionary fd = GetFontDescriptorDictionary();
                     if (fd != null) {
                         fd.Remove(PdfName.CIDSET);
@@ -661,19 +665,28 @@ namespace PdfNET.Pdfa {
                 PdfDictionary fd = GetFontDescriptorDictionary();
                 int charCount = pr.GetCharCount(fontName);
                 if (charCount == 0) {
-                    byte[] empty = new byte[ 1 ];
+                    // CID 0 alone; an existing CIDSet is kept.
+                    byte[] empty = new byte[] { 0x80 };
                     PdfStream s = new PdfStream(empty);
                     s.FlateCompress();
-                    fd.Remove(PdfName.CIDSET);
-                    fd.Put(PdfName.CIDSET, converter.Writer.AddToBody(s).IndirectReference);
+                    if (!fd.Contains(PdfName.CIDSET))
+                        fd.Put(PdfName.CIDSET, converter.Writer.AddToBody(s).IndirectReference);
 
                 } else {
                     if (!fd.Contains(PdfName.CIDSET)) {
-                        // Size is charCount × 8 bytes, all zero, for example 10 characters give 80
-                        // bytes; no bits are set.
-                        byte[] bytes = new byte[charCount * 8];
-                        for (int i = 0; i < bytes.Length; i++) {
-                            bytes[i] = 0;
+                        // CID 0 and the CID of each two-byte code shown in this font: the code
+                        // itself, or what the font's encoding CMap maps it to.
+                        var cids = new List<int> { 0 };
+                        foreach (string chunk in chunks) {
+                            for (int i = 0; i + 1 < chunk.Length; i += 2) {
+                                string mapped;
+                                int code = chunk[i] << 8 | chunk[i + 1];
+                                cids.Add(encodingMap != null && encodingMap.ToUnicode.TryGetValue(code, out mapped) ? mapped[0] : code);
+                            }
+                        }
+                        byte[] bytes = new byte[cids.Max() / 8 + 1];
+                        foreach (int cid in cids) {
+                            bytes[cid / 8] |= (byte)(0x80 >> (cid % 8));
                         }
                         PdfStream s = new PdfStream(bytes);
                         s.FlateCompress();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 using iTextSharp.text.pdf;
@@ -153,9 +154,9 @@ namespace PdfNET.Pdfa
 				return true;
 			}
 
-			// A subset tag precedes '+', so the '+' must come after at least one character. A name
-			// that starts with '+' is not a subset.
-			var IsSubset = BaseFontName.IndexOf('+') > 0;
+			// A subset tag precedes '+', so the '+' must come after the name's slash and at least one
+			// character. A name that starts with '+' is not a subset.
+			var IsSubset = BaseFontName.IndexOf('+') > 1;
 			isSubset = IsSubset;
 
 			if (!fd.Contains(PdfName.TYPE))
@@ -349,8 +350,8 @@ namespace PdfNET.Pdfa
 
 				var csi = PdfReader.GetPdfObjectRelease(fd.Get(PdfName.CIDSYSTEMINFO)) as PdfDictionary;
 
-				// Any failure while reading Registry or Ordering skips the comparison without
-				// recording an error.
+				// Any failure while reading Registry or Ordering is recorded as a font dictionary
+				// error.
 				try
 				{
 					string registry = csi.GetAsString(PdfName.REGISTRY).ToString();
@@ -362,7 +363,10 @@ namespace PdfNET.Pdfa
 							AddError(PdfAError.FontEmbeddedIncorrect, "6.3.3.1", false);
 					}
 				}
-				catch { }
+				catch
+				{
+					AddError(PdfAError.FontDictionary, "6.3.3", false);
+				}
 
 				if (type == DocFontType.CID2 && !fd.Contains(PdfName.CIDTOGIDMAP))
 				{
@@ -584,7 +588,8 @@ namespace PdfNET.Pdfa
                                     // point of a multi-character mapping is kept.
                                     int[] unicodeArr = GlyphList.NameToUnicode((obj as PdfName).ToString().TrimStart(new char[] { '/' }));
                                     if (unicodeArr != null && unicodeArr.Length > 0)
-                                        encodingDiffs[code++] = (char)unicodeArr[0];
+                                        encodingDiffs[code] = (char)unicodeArr[0];
+                                    code++;
                                 }
                             }
                         }
@@ -670,22 +675,34 @@ namespace PdfNET.Pdfa
 
 				if (totalCharCount == 0)
 				{
-					// A font with no characters used on the page still gets a CIDSet, made of a
-					// single zero byte. Any existing CIDSet is replaced.
-					var cidSet = new byte[1] { 0 };
+					// A font with no characters used on the page still gets a CIDSet, CID 0 alone
+					// (the highest bit of the first byte). An existing CIDSet is kept.
+					var cidSet = new byte[1] { 0x80 };
 					var str = new PdfStream(cidSet);
 					str.FlateCompress();
-					fod.Remove(PdfName.CIDSET);
-					fod.Put(PdfName.CIDSET, (PdfIndirectReference)converter.Writer.AddToBody(str).IndirectReference);
+					if (!fod.Contains(PdfName.CIDSET))
+						fod.Put(PdfName.CIDSET, (PdfIndirectReference)converter.Writer.AddToBody(str).IndirectReference);
 				}
 				else
 				{
 					if (!fod.Contains(PdfName.CIDSET))
 					{
-						// The stream holds 8 zero bytes per character counted, so 100 characters
-						// give 800 bytes. An existing CIDSet is left untouched.
-						int nBytes = totalCharCount * 8;
-						var strm = new PdfStream(new byte[nBytes]);
+						// One bit for CID 0 and for the CID of each two-byte code shown in this
+						// font (the code itself, or what the encoding CMap maps it to), highest bit
+						// first. An existing CIDSet is left untouched.
+						var cids = new List<int> { 0 };
+						foreach (string chunk in chunks)
+							for (int i = 0; i + 1 < chunk.Length; i += 2)
+							{
+								string mapped;
+								int code = chunk[i] << 8 | chunk[i + 1];
+								cids.Add(encodingMap != null && encodingMap.ToUnicode.TryGetValue(code, out mapped) ? mapped[0] : code);
+							}
+						int nBytes = cids.Max() / 8 + 1;
+						var cidBits = new byte[nBytes];
+						foreach (int cid in cids)
+							cidBits[cid / 8] |= bytes[7 - cid % 8];
+						var strm = new PdfStream(cidBits);
 						strm.FlateCompress();
 
 						fod.Put(PdfName.CIDSET, (PdfIndirectReference)converter.Writer.AddToBody(strm).IndirectReference);

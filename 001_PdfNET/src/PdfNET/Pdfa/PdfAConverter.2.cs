@@ -51,6 +51,9 @@ namespace PdfNET.Pdfa
 			if (c == Conformance.PdfA1A)
 				pex.Version = PdfVersion.PdfA1A;
 
+			if (c == Conformance.PdfA1B)
+				pex.Version = PdfVersion.PdfA1B;
+
 			if (c == Conformance.PdfA2A)
 				pex.Version = PdfVersion.PdfA2A;
 
