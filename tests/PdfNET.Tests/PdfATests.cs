@@ -144,6 +144,38 @@ namespace PdfNET.Tests
         }
 
         [Fact]
+        public void AnUnembeddedFontIsReplacedByTheNearestInstalledFamily()
+        {
+            // An unembedded TrueType font "DejaVuSansMonoBook", which holds the names of both DejaVu
+            // Sans Mono and DejaVu Sans.
+            string source = Path.Combine(dir, "mono.pdf");
+            var reader = new iTextSharp.text.pdf.PdfReader(Source());
+            using (var fs = new FileStream(source, FileMode.Create))
+            {
+                var stamper = new PdfStamper(reader, fs);
+                PdfDictionary fonts = reader.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Font);
+                foreach (PdfName name in fonts.Keys)
+                {
+                    var font = (PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(fonts.Get(name));
+                    font.Put(PdfName.Basefont, new PdfName("DejaVuSansMonoBook"));
+                    font.Put(PdfName.Subtype, PdfName.Truetype);
+                }
+                stamper.Close();
+            }
+            reader.Close();
+            string dest = Path.Combine(dir, "mono-a.pdf");
+
+            using (var converter = new PdfAConverter())
+                Pdfs.ClosingWindows(() => converter.Convert(source, dest));
+
+            var result = new iTextSharp.text.pdf.PdfReader(dest);
+            PdfDictionary resultFonts = result.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Font);
+            string[] names = resultFonts.Keys.Select(n => ((PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(resultFonts.Get(n))).GetAsName(PdfName.Basefont).ToString()).ToArray();
+            result.Close();
+            Assert.Contains(names, n => n.EndsWith("+DejaVuSansMono"));
+        }
+
+        [Fact]
         public void AMissingSourceFailsWithTheConvertersException()
         {
             using (var converter = new PdfAConverter())

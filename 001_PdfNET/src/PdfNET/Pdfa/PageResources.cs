@@ -120,7 +120,7 @@ namespace PdfNET.Pdfa
                 {
                     if (min == -1)
                         min = kvp.Key;
-                    if (kvp.Key > min)
+                    if (kvp.Key < min)
                         min = kvp.Key;
                 }
 
@@ -133,7 +133,7 @@ namespace PdfNET.Pdfa
                 {
                     if (min == -1)
                         min = kvp.Key;
-                    if (kvp.Key > min)
+                    if (kvp.Key < min)
                         min = kvp.Key;
                 }
                 fontname = lr[min];

@@ -160,9 +160,8 @@ namespace PdfNET.Pdfa
                         min = kv.Key;
                     }
 
-                    // This keeps the largest key, not the smallest, so the shortest contained
-                    // family name wins.
-                    if (kv.Key > min)
+                    // The smallest key is kept, so the longest contained family name wins.
+                    if (kv.Key < min)
                     {
                         min = kv.Key;
                     }
@@ -181,7 +180,7 @@ namespace PdfNET.Pdfa
                         min = kv.Key;
                     }
 
-                    if (kv.Key > min)
+                    if (kv.Key < min)
                     {
                         min = kv.Key;
                     }
