@@ -67,7 +67,6 @@ namespace PdfNET.Pdfa
         /// <returns>Icc base object</returns>
         internal static PdfIndirectObject EmbedColorSpace(PdfWriter writer, CSType cstype)
         {
-            // Gray leaves this null, and that null is passed on to PdfICCBased.
             ICC_Profile icc = null;
 
             switch (cstype)
@@ -79,6 +78,7 @@ namespace PdfNET.Pdfa
                     icc = ICC_Profile.GetInstance(Properties.Resources.EuropeISOCoatedFOGRA27);
                     break;
                 case CSType.Gray:
+                    icc = ICC_Profile.GetInstance(Properties.Resources.sGray);
                     break;
                 default:
                     // Any other CSType throws NotSupportedException before anything is written to

@@ -272,5 +272,12 @@ namespace PdfNET.Properties {
                 return ((byte[])(obj));
             }
         }
+        
+        internal static byte[] sGray {
+            get {
+                object obj = ResourceManager.GetObject("sGray", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
     }
 }
