@@ -134,6 +134,31 @@ namespace PdfNET.Tests
         }
 
         [Fact]
+        public void OneActionToARotatedPageGivesEachRectangleTheSameDestination()
+        {
+            string source = Pdfs.Write(Path.Combine(dir, "landscape.pdf"), iTextSharp.text.PageSize.A4.Rotate(), new[] { "First", "Second" });
+            string output = Path.Combine(dir, "links.pdf");
+            var action = new Action { PageNr = 2, Dest = new Destination { Type = DestinationType.FitR, Left = 10, Top = 20, Right = 50, Bottom = 40 } };
+            using (PdfDocument doc = PdfDocument.Open(source, false))
+            {
+                Layer layer = doc.AddLayer("Links", 1);
+                layer.BeginLayer();
+                layer.AddRectangle(new RectangleF(20, 20, 30, 10), Color.Red, 0.5f, action);
+                layer.AddRectangle(new RectangleF(20, 60, 30, 10), Color.Red, 0.5f, action);
+                layer.EndLayer();
+                doc.Save(output);
+            }
+
+            var reader = new iTextSharp.text.pdf.PdfReader(output);
+            string[] dests = reader.GetPageN(1).GetAsArray(PdfName.Annots).ArrayList
+                .Select(a => ((PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(a)).GetAsDict(PdfName.A).GetAsArray(PdfName.D).ArrayList)
+                .Select(d => string.Join(" ", d.Skip(1))).ToArray();
+            reader.Close();
+            Assert.Equal(2, dests.Length);
+            Assert.Equal(dests[0], dests[1]);
+        }
+
+        [Fact]
         public void DrawingBeforeBeginLayerIsRefused()
         {
             string source = Pdfs.Write(Path.Combine(dir, "source.pdf"), new[] { "First" });

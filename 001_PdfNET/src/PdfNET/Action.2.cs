@@ -88,12 +88,12 @@ namespace PdfNET
                     // is used as the vertical position without flipping by page height.
                     if (rotate == 90)
                     {
-                        // RotateLeft changes this object, so calling the method again rotates the
-                        // edges once more.
-                        this.RotateLeft(); //horizontal page, mirror vertical edges
+                        // A copy is rotated, so this object keeps its edges for the next call.
+                        Destination d = (Destination)MemberwiseClone();
+                        d.RotateLeft(); //horizontal page, mirror vertical edges
 						return string.Format("XYZ {0} {1} {2}",
-							ToStrInvariant(PdfDocument.MmToPoint(Left)), 
-							ToStrInvariant(PdfDocument.MmToPoint(Bottom)),
+							ToStrInvariant(PdfDocument.MmToPoint(d.Left)), 
+							ToStrInvariant(PdfDocument.MmToPoint(d.Bottom)),
 							ToStrInvariant(Zoom)); 
                     }
                     else
@@ -106,12 +106,13 @@ namespace PdfNET
                 case DestinationType.FitR:
                     if (rotate == 90)
                     {
-                        this.RotateLeft(); //horizontal page, mirror vertical edges
+                        Destination d = (Destination)MemberwiseClone();
+                        d.RotateLeft(); //horizontal page, mirror vertical edges
 						return string.Format("FitR {0} {1} {2} {3}", 
-                            ToStrInvariant(PdfDocument.MmToPoint(Left)), 
-                            ToStrInvariant(PdfDocument.MmToPoint(Bottom)),
-                            ToStrInvariant(PdfDocument.MmToPoint(Right)), 
-                            ToStrInvariant(PdfDocument.MmToPoint(Top))
+                            ToStrInvariant(PdfDocument.MmToPoint(d.Left)), 
+                            ToStrInvariant(PdfDocument.MmToPoint(d.Bottom)),
+                            ToStrInvariant(PdfDocument.MmToPoint(d.Right)), 
+                            ToStrInvariant(PdfDocument.MmToPoint(d.Top))
 					        );
                     }
                     else
@@ -153,10 +154,11 @@ namespace PdfNET
                 case DestinationType.XYZ:
                     if (rotate == 90)
                     {
-                        this.RotateLeft(); //horizontal page, mirror vertical edges
+                        Destination d = (Destination)MemberwiseClone();
+                        d.RotateLeft(); //horizontal page, mirror vertical edges
                         pdfDest = new PdfDestination(PdfDestination.XYZ,
-                            PdfDocument.MmToPoint(Left), 
-                            PdfDocument.MmToPoint(Bottom),
+                            PdfDocument.MmToPoint(d.Left), 
+                            PdfDocument.MmToPoint(d.Bottom),
                             Zoom);
 
                     }
@@ -178,12 +180,13 @@ namespace PdfNET
                         PdfDocument.MmToPoint(pageHeight - Top));
                     if (rotate == 90)
                     {
-                        this.RotateLeft(); //horizontal page, mirror vertical edges
+                        Destination d = (Destination)MemberwiseClone();
+                        d.RotateLeft(); //horizontal page, mirror vertical edges
                         rect = new Rectangle(
-                            PdfDocument.MmToPoint(Left), 
-                            PdfDocument.MmToPoint(Bottom),
-                            PdfDocument.MmToPoint(Right), 
-                            PdfDocument.MmToPoint(Top));
+                            PdfDocument.MmToPoint(d.Left), 
+                            PdfDocument.MmToPoint(d.Bottom),
+                            PdfDocument.MmToPoint(d.Right), 
+                            PdfDocument.MmToPoint(d.Top));
                     }
                     pdfDest = new PdfDestination(PdfDestination.FITR,
                         rect.GetLeft(0),

@@ -38,10 +38,11 @@ namespace PdfNET
 					{
 						if (rotate == 90)
 						{
-							RotateLeft();
-							// With rotate 90, Bottom after rotation (the old Left) is used
-							// directly as y, with no flip.
-							return string.Format("XYZ {0} {1} {2}", ToStrInvariant(PdfDocument.MmToPoint(this.Left)), ToStrInvariant(PdfDocument.MmToPoint(this.Bottom)), ToStrInvariant(this.Zoom));
+							// A copy is rotated, so this object keeps its edges. With rotate 90,
+							// Bottom after rotation (the old Left) is used directly as y, with no flip.
+							var d = (Destination)MemberwiseClone();
+							d.RotateLeft();
+							return string.Format("XYZ {0} {1} {2}", ToStrInvariant(PdfDocument.MmToPoint(d.Left)), ToStrInvariant(PdfDocument.MmToPoint(d.Bottom)), ToStrInvariant(this.Zoom));
 						}
 						else
 						{
@@ -55,9 +56,10 @@ namespace PdfNET
 					{
 						if (rotate == 90)
 						{
-							RotateLeft();
-							return string.Format("FitR {0} {1} {2} {3}", ToStrInvariant(PdfDocument.MmToPoint(this.Left)), ToStrInvariant(PdfDocument.MmToPoint(this.Bottom)),
-																		  ToStrInvariant(PdfDocument.MmToPoint(this.Right)), ToStrInvariant(PdfDocument.MmToPoint(this.Top)));
+							var d = (Destination)MemberwiseClone();
+							d.RotateLeft();
+							return string.Format("FitR {0} {1} {2} {3}", ToStrInvariant(PdfDocument.MmToPoint(d.Left)), ToStrInvariant(PdfDocument.MmToPoint(d.Bottom)),
+																		  ToStrInvariant(PdfDocument.MmToPoint(d.Right)), ToStrInvariant(PdfDocument.MmToPoint(d.Top)));
 						}
 						else
 						{
@@ -85,7 +87,7 @@ namespace PdfNET
 
 		/// <summary>
 		/// Cycles the four edges in place: Left takes Top, Top takes Right, Right takes Bottom,
-		/// Bottom takes Left. Each call turns them again, and four calls restore them.
+		/// Bottom takes Left. The destinations turn a copy, never this object.
 		/// </summary>
 		private void	RotateLeft()
 		{
@@ -120,8 +122,9 @@ namespace PdfNET
 					{						
 						if (rotate == 90)
 						{
-							RotateLeft();
-							destination = new PdfDestination(PdfDestination.XYZ, PdfDocument.MmToPoint(this.Left), PdfDocument.MmToPoint(this.Bottom), this.Zoom);
+							var d = (Destination)MemberwiseClone();
+							d.RotateLeft();
+							destination = new PdfDestination(PdfDestination.XYZ, PdfDocument.MmToPoint(d.Left), PdfDocument.MmToPoint(d.Bottom), this.Zoom);
 						}
 						else
 						{
@@ -138,8 +141,9 @@ namespace PdfNET
 						
 						if (rotate == 90)
 						{
-							RotateLeft();
-							rect = new Rectangle(PdfDocument.MmToPoint(this.Left), PdfDocument.MmToPoint(this.Bottom), PdfDocument.MmToPoint(this.Right), PdfDocument.MmToPoint(this.Top));
+							var d = (Destination)MemberwiseClone();
+							d.RotateLeft();
+							rect = new Rectangle(PdfDocument.MmToPoint(d.Left), PdfDocument.MmToPoint(d.Bottom), PdfDocument.MmToPoint(d.Right), PdfDocument.MmToPoint(d.Top));
 						}
 						destination = new PdfDestination(PdfDestination.FITR, rect.GetLeft(0),
 																			   rect.GetBottom(0),
