@@ -81,8 +81,9 @@ namespace PdfNET
         /// </summary>
         public void ChangeDesc(string desc)
         {
-            // Unlike the other edits, the dictionary is not marked for the stamper here.
+            // Like the other edits, the dictionary is marked for the stamper.
             dict.Put(PdfName.DESC, new PdfString(desc));
+            stamper.MarkUsedByCyvebex(dict);
         }
 
         public string Name

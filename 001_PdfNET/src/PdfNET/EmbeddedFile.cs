@@ -38,11 +38,13 @@ namespace PdfNET
             // Sets both F and UF to the same text; Name is not updated, because it reads objName.
             dict.Put(new PdfName("F"), new PdfString(name));
             dict.Put(new PdfName("UF"), new PdfString(name));
+            stamper.MarkUsedByCyvebex(dict);
         }
 
         public void ChangeDesc(string desc)
         {
             dict.Put(PdfName.DESC, new PdfString(desc));
+            stamper.MarkUsedByCyvebex(dict);
         }
 
         public string Name
