@@ -202,6 +202,8 @@ namespace PdfNET {
         /// thrown.
         /// </summary>
         public void ImagesToPdf(string[] imageFilePaths, string pdfFilePath, Stamp stamp) {
+          // Set once this call creates the output, the only file that a failure deletes.
+          bool created = false;
           try {
             if (imageFilePaths == null || imageFilePaths.Length == 0) {
                 throw new System.ArgumentException("No input image documents");
@@ -282,6 +284,7 @@ namespace PdfNET {
                                       // reached. An empty TIFF with no pages leaves no file and no
                                       // document.
                                       writer = iTextSharp.text.pdf.PdfWriter.GetInstance(doc, new System.IO.FileStream(pdfFilePath, System.IO.FileMode.Create));
+                                      created = true;
                                       pdfExportSettings.Apply(writer);
                                       doc.Open();
                                       pdfExportSettings.ApplyPdfa(writer);
@@ -339,7 +342,8 @@ namespace PdfNET {
             // A partly written PDF is removed before the error is rethrown. A failure to delete is
             // only logged, so the conversion error is still the one reported.
             try {
-              System.IO.File.Delete(pdfFilePath);
+              if (created)
+                System.IO.File.Delete(pdfFilePath);
             }
             catch (System.Exception exx) {
                 DebugLog.Append("Failed to delete the temp file #05 " + pdfFilePath, exx);
@@ -674,8 +678,8 @@ namespace PdfNET {
             }
             finally {
 	            stp.Close();
+	            reader.Close();
             }
-            reader.Close();
           } catch (System.Exception exx) {
             errors.Add(exx.Message);
             throw exx;
@@ -800,11 +804,9 @@ namespace PdfNET {
           if (embFiles == null) {
             return;
           }
-          iTextSharp.text.pdf.PdfArray names = iTextSharp.text.pdf.PdfReader.GetPdfObjectRelease(embFiles.Get(iTextSharp.text.pdf.PdfName.NAMES)) as iTextSharp.text.pdf.PdfArray;
-
-          // process the names
-          for (int i = 0; i < names.ArrayList.Count; i += 2) {
-            iTextSharp.text.pdf.PdfDictionary fileArray = iTextSharp.text.pdf.PdfReader.GetPdfObjectRelease(names.ArrayList[i + 1] as iTextSharp.text.pdf.PdfObject) as iTextSharp.text.pdf.PdfDictionary;
+          // process the names, from the tree's Names array or from its Kids
+          foreach (iTextSharp.text.pdf.PdfObject value in iTextSharp.text.pdf.PdfNameTree.ReadTree(embFiles).Values) {
+            iTextSharp.text.pdf.PdfDictionary fileArray = iTextSharp.text.pdf.PdfReader.GetPdfObjectRelease(value) as iTextSharp.text.pdf.PdfDictionary;
 
             string fileName = iTextSharp.text.pdf.PdfReader.GetPdfObjectRelease(fileArray.GetAsString(iTextSharp.text.pdf.PdfName.F)).ToString();
             iTextSharp.text.pdf.PdfDictionary ef = iTextSharp.text.pdf.PdfReader.GetPdfObjectRelease(fileArray.Get(iTextSharp.text.pdf.PdfName.EF)) as iTextSharp.text.pdf.PdfDictionary;
@@ -824,11 +826,14 @@ namespace PdfNET {
         /// </summary>
         internal static void MakePDFA(string src, bool rgb, PdfNET.Pdfa.PdfAExportSettings pex) {
           string dst = "";
+          // Kept outside the try, so that a failure still closes them before dst is deleted.
+          iTextSharp.text.pdf.PdfReader reader = null;
+          System.IO.FileStream output = null;
           try {
             dst = TempFiles.GetTempFile();
-            iTextSharp.text.pdf.PdfReader reader = new iTextSharp.text.pdf.PdfReader(src);
+            reader = new iTextSharp.text.pdf.PdfReader(src);
             iTextSharp.text.Document doc = new iTextSharp.text.Document();
-            iTextSharp.text.pdf.PdfCopy copy = new iTextSharp.text.pdf.PdfCopy(doc, new System.IO.FileStream(dst, System.IO.FileMode.Create));
+            iTextSharp.text.pdf.PdfCopy copy = new iTextSharp.text.pdf.PdfCopy(doc, output = new System.IO.FileStream(dst, System.IO.FileMode.Create));
 
             // export settings
 	          PdfVersion v = PdfVersion.PdfA1B;
@@ -881,6 +886,10 @@ namespace PdfNET {
             System.IO.File.Copy(dst, src, true);
           }
 	        finally {
+            if (reader != null)
+              reader.Close();
+            if (output != null)
+              output.Close();
             DeleteTempFile(dst);
 	        }
         }
@@ -893,6 +902,8 @@ namespace PdfNET {
 	      public static void ApplyStampPDFAAware(string file, string destFile, string[] stampText, TextOptions[] opt, bool firstPageOnly, bool pdfa) {
 		        iTextSharp.text.pdf.PdfReader read = new iTextSharp.text.pdf.PdfReader(file);
 
+		        // The reader is closed on the error path too; the using closes the output.
+		        try {
 		        using (System.IO.FileStream fs = new System.IO.FileStream(destFile, System.IO.FileMode.Create)) {
 
 			        iTextSharp.text.pdf.PdfStamper stp = new iTextSharp.text.pdf.PdfStamper(read, fs);
@@ -932,7 +943,10 @@ namespace PdfNET {
 			        stp.Close();
 
 		        }
+		        }
+		        finally {
 		        read.Close();
+		        }
 	      }
 
       /// <summary>

@@ -274,6 +274,8 @@ namespace PdfNET
         /// <param name="pdfFilePath">The full path of the output file</param>
         public void ImagesToPdf(string[] imageFilePaths, string pdfFilePath, Stamp stamp)
         {
+            // Set once this call creates the output, the only file that a failure deletes.
+            bool created = false;
             try
             {
                 if ((imageFilePaths == null) || imageFilePaths.Length == 0)
@@ -383,6 +385,7 @@ namespace PdfNET
                                             writer = PdfWriter.GetInstance(
                                                 doc,
                                                 output = new FileStream(pdfFilePath, FileMode.Create));
+                                            created = true;
 
                                             pdfExportSettings.Apply(writer);
 
@@ -479,8 +482,8 @@ namespace PdfNET
                 // may have been created and caused an error -> do clean up
                 try
                 {
-                    // File.Delete does not throw when the file does not exist.
-                    File.Delete(pdfFilePath); // may have not been created
+                    if (created)
+                        File.Delete(pdfFilePath);
                 }
                 catch (Exception ex2)
                 {                	
@@ -943,10 +946,11 @@ public void ImageToPdf(string imageFilePath, string pdfFilePath)
                 }
                 finally
                 {
-                    // Closing the stamper writes dst, and it runs even when an edit above throws.
+                    // Closing the stamper writes dst, and it runs even when an edit above throws;
+                    // the reader is closed on both paths too.
                     stamper.Close();
-                }  
-                reader.Close();
+                    reader.Close();
+                }
             }
             catch(Exception ex)
             {
@@ -1102,12 +1106,11 @@ public void ImageToPdf(string imageFilePath, string pdfFilePath)
                 return;
             }
 
-            PdfArray names = PdfReader.GetPdfObjectRelease(dict.Get(PdfName.NAMES)) as PdfArray;
-            // The Names array alternates key and file specification, hence the step of 2 and the
-            // value at i + 1.
-            for (int i = 0; i < names.ArrayList.Count; i += 2)
+            // The name tree's values, from its Names array or from its Kids, are the file
+            // specifications.
+            foreach (PdfObject value in PdfNameTree.ReadTree(dict).Values)
             {
-                PdfDictionary fileDict = PdfReader.GetPdfObjectRelease(names.ArrayList[i + 1] as PdfObject) as PdfDictionary;
+                PdfDictionary fileDict = PdfReader.GetPdfObjectRelease(value) as PdfDictionary;
                 string name = fileDict.GetAsString(PdfName.F).ToString();
                 PdfDictionary refs = PdfReader.GetPdfObjectRelease(fileDict.Get(PdfName.EF)) as PdfDictionary;
                 PdfStream refefence = PdfReader.GetPdfObjectRelease(refs.Get(PdfName.F)) as PdfStream;
@@ -1130,13 +1133,17 @@ public void ImageToPdf(string imageFilePath, string pdfFilePath)
         internal static void MakePDFA(string src, bool rgb, PdfNET.Pdfa.PdfAExportSettings pex)
         {
             string tmp = "";
+            // Kept outside the try, so that a failure still closes them before the temp file is
+            // deleted.
+            PdfReader reader = null;
+            FileStream output = null;
             try
             {
                 tmp = TempFiles.GetTempFile();
-                PdfReader reader = new PdfReader(src);
+                reader = new PdfReader(src);
                 Document doc = new Document();
 
-                PdfCopy writer = new PdfCopy(doc, new FileStream(tmp, FileMode.Create));
+                PdfCopy writer = new PdfCopy(doc, output = new FileStream(tmp, FileMode.Create));
                 PdfVersion v = PdfVersion.PdfA1B;
 
                 // Uses the same mapping as FixIncorrectPages; 4 and unknown values keep PdfA1B.
@@ -1213,6 +1220,10 @@ public void ImageToPdf(string imageFilePath, string pdfFilePath)
             }
             finally
             {
+                if (reader != null)
+                    reader.Close();
+                if (output != null)
+                    output.Close();
                 // DeleteTempFile never throws, so it cannot replace an exception leaving the try.
                 DeleteTempFile(tmp);
             }
@@ -1226,6 +1237,9 @@ public void ImageToPdf(string imageFilePath, string pdfFilePath)
         public static void ApplyStampPDFAAware(string file, string destFile, string[] stampText, TextOptions[] opt, bool firstPageOnly, bool pdfa)
         {
             PdfReader reader = new PdfReader(file);
+            // The reader is closed on the error path too; the using closes the output.
+            try
+            {
             using (FileStream fs = new FileStream(destFile, FileMode.Create))
             {
                 PdfStamper stp = new PdfStamper(reader, fs);
@@ -1274,8 +1288,11 @@ public void ImageToPdf(string imageFilePath, string pdfFilePath)
 
                 stp.Close();
             }
-
-            reader.Close();
+            }
+            finally
+            {
+                reader.Close();
+            }
         }
 
         /// <summary>
