@@ -176,6 +176,61 @@ namespace PdfNET.Tests
         }
 
         [Fact]
+        public void ColourSpacesStayColourSpaces()
+        {
+            // A spot colour with a CMYK alternate, in the page's resources.
+            string source = Path.Combine(dir, "spot.pdf");
+            var reader = new iTextSharp.text.pdf.PdfReader(Source());
+            using (var fs = new FileStream(source, FileMode.Create))
+            {
+                var stamper = new PdfStamper(reader, fs);
+                var tint = new PdfDictionary();
+                tint.Put(new PdfName("FunctionType"), new PdfNumber(2));
+                tint.Put(PdfName.Domain, new PdfArray(new float[] { 0, 1 }));
+                tint.Put(new PdfName("C0"), new PdfArray(new float[] { 0, 0, 0, 0 }));
+                tint.Put(new PdfName("C1"), new PdfArray(new float[] { 0, 1, 0, 0 }));
+                tint.Put(PdfName.N, new PdfNumber(1));
+                var spot = new PdfArray(PdfName.Separation);
+                spot.Add(new PdfName("Spot"));
+                spot.Add(PdfName.Devicecmyk);
+                spot.Add(tint);
+                var spaces = new PdfDictionary();
+                spaces.Put(new PdfName("CS0"), spot);
+                reader.GetPageN(1).GetAsDict(PdfName.Resources).Put(PdfName.Colorspace, spaces);
+                // And an image in a calibrated grey.
+                var image = new PdfStream(new byte[] { 128 });
+                image.Put(PdfName.Subtype, PdfName.Image);
+                image.Put(PdfName.Width, new PdfNumber(1));
+                image.Put(PdfName.Height, new PdfNumber(1));
+                image.Put(PdfName.Bitspercomponent, new PdfNumber(8));
+                var calGray = new PdfArray(new PdfName("CalGray"));
+                var white = new PdfDictionary();
+                white.Put(new PdfName("WhitePoint"), new PdfArray(new float[] { 0.9505f, 1, 1.089f }));
+                calGray.Add(white);
+                image.Put(PdfName.Colorspace, calGray);
+                var xobjects = new PdfDictionary();
+                xobjects.Put(new PdfName("Im0"), stamper.Writer.AddToBody(image).IndirectReference);
+                reader.GetPageN(1).GetAsDict(PdfName.Resources).Put(PdfName.Xobject, xobjects);
+                stamper.GetOverContent(1).SetLiteral("/CS0 cs 1 scn 10 10 50 50 re f q 50 0 0 50 100 100 cm /Im0 Do Q\n");
+                stamper.Close();
+            }
+            reader.Close();
+            string dest = Path.Combine(dir, "spot-a.pdf");
+
+            using (var converter = new PdfAConverter())
+                Pdfs.ClosingWindows(() => converter.Convert(source, dest));
+
+            var result = new iTextSharp.text.pdf.PdfReader(dest);
+            PdfArray converted = result.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Colorspace).GetAsArray(new PdfName("CS0"));
+            PdfObject alternate = iTextSharp.text.pdf.PdfReader.GetPdfObject(converted[2]);
+            var convertedImage = (PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(result.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Xobject).Get(new PdfName("Im0")));
+            PdfObject grey = iTextSharp.text.pdf.PdfReader.GetPdfObject(convertedImage.GetAsArray(PdfName.Colorspace)[1]);
+            result.Close();
+            Assert.IsType<PdfArray>(alternate);
+            Assert.IsType<PdfDictionary>(grey);
+        }
+
+        [Fact]
         public void AMissingSourceFailsWithTheConvertersException()
         {
             using (var converter = new PdfAConverter())

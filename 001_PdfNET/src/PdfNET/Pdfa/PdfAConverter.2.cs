@@ -1211,7 +1211,7 @@ namespace PdfNET.Pdfa
 												"Tj",
 												"TJ",
 												"'",
-												"''",
+												"\"",
 												"d0",
 												"d1",
 												"CS",
@@ -1390,12 +1390,12 @@ namespace PdfNET.Pdfa
 									{
 										if (n.Equals(PdfName.DEVICECMYK) || n.Equals(PdfName.DEFAULTCMYK))
 										{
-											mixedColorSpaceArr.ArrayList[2] = ecs.Embed(CSType.CMYK).IndirectReference;
+											mixedColorSpaceArr.ArrayList[2] = CreateICCBasedArray(CSType.CMYK);
 											foundCmyk = true;
 										}
 										else if (n.Equals(PdfName.DEVICERGB) || n.Equals(PdfName.DEFAULTRGB))
 										{
-											mixedColorSpaceArr.ArrayList[2] = ecs.Embed(CSType.RGB).IndirectReference;
+											mixedColorSpaceArr.ArrayList[2] = CreateICCBasedArray(CSType.RGB);
 											foundRgb = true;
 										}
 									}
@@ -1419,12 +1419,12 @@ namespace PdfNET.Pdfa
 									var n = colorSpaceArrnameValue.ArrayList[2] as PdfName;
 									if (n.Equals(PdfName.DEVICECMYK) || n.Equals(PdfName.DEFAULTCMYK))
 									{
-										colorSpaceArrnameValue.ArrayList[2] = ecs.Embed(CSType.CMYK).IndirectReference;
+										colorSpaceArrnameValue.ArrayList[2] = CreateICCBasedArray(CSType.CMYK);
 										foundCmyk = true;
 									}
 									else if (n.Equals(PdfName.DEVICERGB) || n.Equals(PdfName.DEFAULTRGB))
 									{
-										colorSpaceArrnameValue.ArrayList[2] = ecs.Embed(CSType.RGB).IndirectReference;
+										colorSpaceArrnameValue.ArrayList[2] = CreateICCBasedArray(CSType.RGB);
 										foundRgb = true;
 									}
 								}
@@ -1539,13 +1539,15 @@ namespace PdfNET.Pdfa
 				else
 				{
 					var mixedColorSpaceArr = PdfReader.GetPdfObjectRelease(dictXobject.Get(PdfName.COLORSPACE)) as PdfArray;
-					// A two-element colour space that is not ICCBased has its second entry
-					// replaced by the RGB profile, whatever the original family was.
+					// A two-element colour space that is neither ICCBased nor CIE-based (CalGray,
+					// CalRGB and Lab keep their parameter dictionary) has its second entry replaced
+					// by the RGB profile.
 					if(mixedColorSpaceArr != null && mixedColorSpaceArr.ArrayList.Count == 2)
 					{
-						if(!(mixedColorSpaceArr.ArrayList[0] as PdfName).Equals(PdfName.ICCBASED))
+						var family = mixedColorSpaceArr.ArrayList[0] as PdfName;
+						if(!family.Equals(PdfName.ICCBASED) && !family.Equals(PdfName.CALRGB) && !family.Equals(new PdfName("CalGray")) && !family.Equals(new PdfName("Lab")))
 						{
-							mixedColorSpaceArr.ArrayList[1] = ecs.Embed(CSType.RGB).IndirectReference;
+							mixedColorSpaceArr.ArrayList[1] = CreateICCBasedArray(CSType.RGB);
 						}
 					}
 					else if(mixedColorSpaceArr != null && mixedColorSpaceArr.ArrayList.Count == 4)
@@ -1558,12 +1560,12 @@ namespace PdfNET.Pdfa
 							{
 								if (n.Equals(PdfName.DEVICECMYK) || n.Equals(PdfName.DEFAULTCMYK))
 								{
-									mixedColorSpaceArr.ArrayList[2] = ecs.Embed(CSType.CMYK).IndirectReference;
+									mixedColorSpaceArr.ArrayList[2] = CreateICCBasedArray(CSType.CMYK);
 									foundCmyk = true;
 								}
 								else if (n.Equals(PdfName.DEVICERGB) || n.Equals(PdfName.DEFAULTRGB))
 								{
-									mixedColorSpaceArr.ArrayList[2] = ecs.Embed(CSType.RGB).IndirectReference;
+									mixedColorSpaceArr.ArrayList[2] = CreateICCBasedArray(CSType.RGB);
 									foundRgb = true;
 								}
 							}
@@ -1674,12 +1676,12 @@ namespace PdfNET.Pdfa
 								{
 									if (n.Equals(PdfName.DEVICECMYK) || n.Equals(PdfName.DEFAULTCMYK))
 									{
-										colorSpaceArrnameValue.ArrayList[2] = ecs.Embed(CSType.CMYK).IndirectReference;
+										colorSpaceArrnameValue.ArrayList[2] = CreateICCBasedArray(CSType.CMYK);
 										foundCmyk = true;
 									}
 									else if (n.Equals(PdfName.DEVICERGB) || n.Equals(PdfName.DEFAULTRGB))
 									{
-										colorSpaceArrnameValue.ArrayList[2] = ecs.Embed(CSType.RGB).IndirectReference;
+										colorSpaceArrnameValue.ArrayList[2] = CreateICCBasedArray(CSType.RGB);
 										foundRgb = true;
 									}
 								}
@@ -1757,7 +1759,9 @@ namespace PdfNET.Pdfa
 						var name = arr.GetAsName(0);
 						if (name.Equals(PdfName.SEPARATION) || name.Equals(PdfName.INDEXED))
 						{
-							var nameObj = arr.GetAsName(2);
+							// An Indexed space has its base at 1, a Separation its alternate at 2.
+							var at = name.Equals(PdfName.INDEXED) ? 1 : 2;
+							var nameObj = arr.GetAsName(at);
 							if (nameObj != null && nameObj.Equals(PdfName.DEVICECMYK))
 							{
 								var perr = AddError(PdfAError.ColorInfoNotClear);
@@ -1765,7 +1769,7 @@ namespace PdfNET.Pdfa
 								perr.ISO = "6.2.3";
 								if (converterOptions.ColorOptions.AdjustColorSpace)
 								{
-									arr.ArrayList[2] = ecs.Embed(CSType.CMYK).IndirectReference;
+									arr.ArrayList[at] = CreateICCBasedArray(CSType.CMYK);
 									perr.Corrected = true;
 								}
 							}

@@ -1263,7 +1263,7 @@ namespace PdfNET.Pdfa
         /// </summary>
         private bool IsKnownOperator(string op)
         {
-            List<string> knownOps = new List<string>(new string[] { "w", "J", "j", "M", "d", "ri", "i", "gs", "q", "Q", "cm", "m", "l", "c", "v", "y", "h", "re", "S", "s", "f", "F", "f*", "B", "B*", "b", "b*", "n", "W", "W*", "BT", "ET", "Tc", "Tw", "Tz", "TL", "Tf", "Tr", "Ts", "Td", "TD", "Tm", "T*", "Tj", "TJ", "\'", "''", "d0", "d1", "CS", "cs", "SC", "SCN", "sc", "scn", "G", "g", "RG", "rg", "K", "k", "sh", "BI", "ID", "EI", "Do", "MP", "DP", "BMC", "BDC", "EMC", "BX", "EX" });
+            List<string> knownOps = new List<string>(new string[] { "w", "J", "j", "M", "d", "ri", "i", "gs", "q", "Q", "cm", "m", "l", "c", "v", "y", "h", "re", "S", "s", "f", "F", "f*", "B", "B*", "b", "b*", "n", "W", "W*", "BT", "ET", "Tc", "Tw", "Tz", "TL", "Tf", "Tr", "Ts", "Td", "TD", "Tm", "T*", "Tj", "TJ", "\'", "\"", "d0", "d1", "CS", "cs", "SC", "SCN", "sc", "scn", "G", "g", "RG", "rg", "K", "k", "sh", "BI", "ID", "EI", "Do", "MP", "DP", "BMC", "BDC", "EMC", "BX", "EX" });
             return knownOps.Contains(op);
         }
 
@@ -1425,12 +1425,12 @@ namespace PdfNET.Pdfa
                                     {
                                         if (nameRes.Equals(PdfName.DEVICECMYK) || nameRes.Equals(PdfName.DEFAULTCMYK))
                                         {
-                                            arrayCs.ArrayList[2] = ecs.Embed(CSType.CMYK).IndirectReference;
+                                            arrayCs.ArrayList[2] = CreateICCBasedArray(CSType.CMYK);
                                             foundCmyk = true;
                                         }
                                         else if (nameRes.Equals(PdfName.DEVICERGB) || nameRes.Equals(PdfName.DEFAULTRGB))
                                         {
-                                            arrayCs.ArrayList[2] = ecs.Embed(CSType.RGB).IndirectReference;
+                                            arrayCs.ArrayList[2] = CreateICCBasedArray(CSType.RGB);
                                             foundRgb = true;
                                         }
                                     }
@@ -1453,12 +1453,12 @@ namespace PdfNET.Pdfa
                                         PdfName nameRes = arrayCs.ArrayList[2] as PdfName;
                                         if (nameRes.Equals(PdfName.DEVICECMYK) || nameRes.Equals(PdfName.DEFAULTCMYK))
                                         {
-                                            arrayCs.ArrayList[2] = ecs.Embed(CSType.CMYK).IndirectReference;
+                                            arrayCs.ArrayList[2] = CreateICCBasedArray(CSType.CMYK);
                                             foundCmyk = true;
                                         }
                                         else if (nameRes.Equals(PdfName.DEVICERGB) || nameRes.Equals(PdfName.DEFAULTRGB))
                                         {
-                                            arrayCs.ArrayList[2] = ecs.Embed(CSType.RGB).IndirectReference;
+                                            arrayCs.ArrayList[2] = CreateICCBasedArray(CSType.RGB);
                                             foundRgb = true;
                                         }
                                     }
@@ -1575,13 +1575,13 @@ namespace PdfNET.Pdfa
                                     if (nameRes.Equals(PdfName.DEVICECMYK) || nameRes.Equals(PdfName.DEFAULTCMYK))
                                     {
                                        
-                                        arrayCs.ArrayList[2] = ecs.Embed(CSType.CMYK).IndirectReference;
+                                        arrayCs.ArrayList[2] = CreateICCBasedArray(CSType.CMYK);
                                         foundCmyk = true;
                                     }
                                     else if (nameRes.Equals(PdfName.DEVICERGB) || nameRes.Equals(PdfName.DEFAULTRGB))
                                     {
                                        
-                                        arrayCs.ArrayList[2] = ecs.Embed(CSType.RGB).IndirectReference;
+                                        arrayCs.ArrayList[2] = CreateICCBasedArray(CSType.RGB);
                                         foundRgb = true;
                                     }
                                 }
@@ -1676,9 +1676,8 @@ namespace PdfNET.Pdfa
                             if (arrayCs != null && arrayCs.ArrayList.Count == 4)
                             {
                                 PdfName nameLookUpTable = arrayCs.ArrayList[0] as PdfName;
-                                // For Indexed, the base space sits at index 1 and is wrapped as
-                                // [/ICCBased ref]. For Separation, the alternate at index 2 is
-                                // replaced by the bare reference.
+                                // For Indexed, the base space sits at index 1 and for Separation the
+                                // alternate at index 2; each is replaced by [/ICCBased ref].
                                 if (nameLookUpTable.Equals(PdfName.INDEXED))
                                 {
                                     PdfName nameBase = arrayCs.ArrayList[1] as PdfName;
@@ -1695,12 +1694,12 @@ namespace PdfNET.Pdfa
                                     PdfName nameRes = arrayCs.ArrayList[2] as PdfName;
                                     if (nameRes.Equals(PdfName.DEVICECMYK)||nameRes.Equals(PdfName.DEFAULTCMYK))
                                     {
-                                        arrayCs.ArrayList[2] = ecs.Embed(CSType.CMYK).IndirectReference;
+                                        arrayCs.ArrayList[2] = CreateICCBasedArray(CSType.CMYK);
                                         foundCmyk = true;
                                     }
                                     else if (nameRes.Equals(PdfName.DEVICERGB)||nameRes.Equals(PdfName.DEFAULTRGB))
                                     {
-                                        arrayCs.ArrayList[2] = ecs.Embed(CSType.RGB).IndirectReference;
+                                        arrayCs.ArrayList[2] = CreateICCBasedArray(CSType.RGB);
                                         foundRgb = true;
                                     }
                                 }
@@ -1783,9 +1782,10 @@ namespace PdfNET.Pdfa
 
                         if (dName.Equals(PdfName.SEPARATION) || dName.Equals(PdfName.INDEXED))
                         {
-                            // For Indexed, entry 2 is the highest index number, so csKind is null
-                            // and nothing is reported.
-                            PdfName csKind = csArrObjCs.GetAsName(2);
+                            // For Indexed the base is entry 1 (entry 2 is the highest index), for
+                            // Separation the alternate is entry 2.
+                            int at = dName.Equals(PdfName.INDEXED) ? 1 : 2;
+                            PdfName csKind = csArrObjCs.GetAsName(at);
 
                             if (csKind != null)
                             {
@@ -1796,7 +1796,7 @@ namespace PdfNET.Pdfa
                                     cErr.ISO = "6.2.3";
                                     if (converterOptions.ColorOptions.AdjustColorSpace)
                                     {
-                                        csArrObjCs.ArrayList[2] = ecs.Embed(CSType.CMYK).IndirectReference;
+                                        csArrObjCs.ArrayList[at] = CreateICCBasedArray(CSType.CMYK);
 
                                             cErr.Corrected = true;
                                     }
