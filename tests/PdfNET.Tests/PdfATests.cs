@@ -242,7 +242,8 @@ namespace PdfNET.Tests
         }
 
         /// <summary>
-        /// The source with a transparency group and an additional action on its page.
+        /// The source with a transparency group, an additional action and a file attachment
+        /// annotation on its page.
         /// </summary>
         private string SourceWithGroupAndAction()
         {
@@ -258,6 +259,7 @@ namespace PdfNET.Tests
                 var aa = new PdfDictionary();
                 aa.Put(PdfName.O, PdfAction.JavaScript("app.alert('open');", stamper.Writer));
                 page.Put(PdfName.Aa, aa);
+                stamper.AddAnnotation(PdfAnnotation.CreateFileAttachment(stamper.Writer, new Rectangle(10, 10, 30, 30), "a file", new byte[] { 1 }, "a.txt", "a.txt"), 1);
                 stamper.Close();
             }
             reader.Close();
@@ -274,10 +276,13 @@ namespace PdfNET.Tests
                 Pdfs.ClosingWindows(() => converter.Convert(source, Path.Combine(dir, "mended.pdf")));
                 Assert.Contains(converter.Errors, e => e.Error == PdfAError.TransparencyGroup && e.Corrected);
                 Assert.Contains(converter.Errors, e => e.Error == PdfAError.PageAdditionalAction && e.Corrected);
+                Assert.Contains(converter.Errors, e => e.Error == PdfAError.AnnotProhibited && e.Corrected);
             }
             var mended = new iTextSharp.text.pdf.PdfReader(Path.Combine(dir, "mended.pdf"));
             Assert.Null(mended.GetPageN(1).Get(PdfName.Group));
             Assert.Null(mended.GetPageN(1).Get(PdfName.Aa));
+            Assert.DoesNotContain(mended.GetPageN(1).GetAsArray(PdfName.Annots)?.ArrayList ?? new System.Collections.Generic.List<PdfObject>(),
+                a => PdfName.Fileattachment.Equals(((PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(a)).GetAsName(PdfName.Subtype)));
             mended.Close();
 
             using (var converter = new PdfAConverter())

@@ -2211,7 +2211,8 @@ namespace PdfNET.Pdfa
 								ValidateAnnotationDict(annDict, out remove, removeErrs);
 								if(remove && converterOptions.OtherOptions.RemoveNotAllowedAnnotations)
 								{
-									removeList.Add(annDict);
+									// The array's own entry, usually a reference, is what Remove finds.
+									removeList.Add(arr.ArrayList[j] as PdfObject);
 									SolveErrors(removeErrs);
 								}
 							}

@@ -2227,7 +2227,8 @@ namespace PdfNET.Pdfa
 								// actually removed.
 								if (remove && converterOptions.OtherOptions.RemoveNotAllowedAnnotations)
 								{
-									removeObj.Add(annDict);
+									// The array's own entry, usually a reference, is what Remove finds.
+									removeObj.Add(arrAnnot.ArrayList[i] as PdfObject);
 									SolveErrors(ress);
 								}
 							}
@@ -2366,7 +2367,7 @@ namespace PdfNET.Pdfa
 					if ((flagsvalue & 4) != 4) err = true;
 					if ((flagsvalue & 32) != 0) err = true;
 					if ((flagsvalue & 1 )!= 0) err = true;
-					if ((flagsvalue & 32) != 0) err = true;
+					if ((flagsvalue & 2) != 0) err = true;
 
 					if (subtype.Equals(PdfName.TEXT))
 					{
