@@ -231,6 +231,52 @@ namespace PdfNET.Tests
         }
 
         [Fact]
+        public void TextInAFormIsReencodedForItsReplacementFont()
+        {
+            // Helvetica with an encoding dictionary, which the converter replaces by an
+            // Identity-H font, shown in a form XObject.
+            string source = Path.Combine(dir, "form.pdf");
+            using (var fs = new FileStream(source, FileMode.Create))
+            {
+                var doc = new Document(PageSize.A4);
+                var writer = PdfWriter.GetInstance(doc, fs);
+                doc.Open();
+                PdfTemplate form = writer.DirectContent.CreateTemplate(300, 50);
+                form.BeginText();
+                form.SetFontAndSize(BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.WINANSI, false), 12);
+                form.ShowText("In a form");
+                form.EndText();
+                writer.DirectContent.AddTemplate(form, 100, 700);
+                doc.Close();
+            }
+            string encoded = Path.Combine(dir, "form-mac.pdf");
+            var reader = new iTextSharp.text.pdf.PdfReader(source);
+            using (var fs = new FileStream(encoded, FileMode.Create))
+            {
+                var stamper = new PdfStamper(reader, fs);
+                var encoding = new PdfDictionary(PdfName.Encoding);
+                encoding.Put(PdfName.Baseencoding, PdfName.MacRomanEncoding);
+                for (int i = 1; i < reader.XrefSize; i++)
+                    if (iTextSharp.text.pdf.PdfReader.GetPdfObject(reader.GetPdfObject(i)) is PdfDictionary font && PdfName.Font.Equals(font.GetAsName(PdfName.TYPE)))
+                        font.Put(PdfName.Encoding, encoding);
+                stamper.Close();
+            }
+            reader.Close();
+            string dest = Path.Combine(dir, "form-a.pdf");
+
+            using (var converter = new PdfAConverter())
+                Pdfs.ClosingWindows(() => converter.Convert(encoded, dest));
+
+            var result = new iTextSharp.text.pdf.PdfReader(dest);
+            var xobjects = result.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Xobject);
+            var converted = (PrStream)iTextSharp.text.pdf.PdfReader.GetPdfObject(xobjects.Get(xobjects.Keys.First()));
+            string content = Encoding.ASCII.GetString(iTextSharp.text.pdf.PdfReader.GetStreamBytes(converted));
+            result.Close();
+            Assert.DoesNotContain("(In a form)", content);
+            Assert.Matches("<[0-9A-F]{36}>", content);
+        }
+
+        [Fact]
         public void AMissingSourceFailsWithTheConvertersException()
         {
             using (var converter = new PdfAConverter())

@@ -939,11 +939,13 @@ namespace PdfNET.Pdfa
 									// Strings are re-encoded only for font kinds whose replacement
 									// is switched on in the font options; the other kinds are left
 									// unchanged.
-									if (hssip ||(converterOptions.FontOptions.EmbedTrueTypeFonts && docFont.Type == DocFont.DocFontType.TrueType ||
-										 converterOptions.FontOptions.ReplaceStdType1 && docFont.Type == DocFont.DocFontType.Type1))
+									if (hssip ||(docFont != null && (converterOptions.FontOptions.EmbedTrueTypeFonts && docFont.Type == DocFont.DocFontType.TrueType ||
+										 converterOptions.FontOptions.ReplaceStdType1 && docFont.Type == DocFont.DocFontType.Type1)))
 									{
 										//now do it
 										var bw = new MemoryStream();
+										// A string that can't be decoded or encoded keeps its bytes.
+										var encoded = true;
 
 										if (docFont.ToUnicode != null)
 										{
@@ -977,6 +979,7 @@ namespace PdfNET.Pdfa
 											}
 											catch
 											{
+												encoded = false;
 											}
 										}
 										else
@@ -997,11 +1000,12 @@ namespace PdfNET.Pdfa
 												else
 												{
 													var br = LatinCharSetEncoding.CharCodeToUnicodeChar(c, docFont.EncodingStr);
+													// A code the encoding table lacks is kept as it is.
 													if (br != '\0')
 													{
 														c = br;
-														s += c.ToString();
 													}
+													s += c.ToString();
 												}
 											}
 
@@ -1050,10 +1054,11 @@ namespace PdfNET.Pdfa
 											catch
 											{
 												//no encoding possible
+												encoded = false;
 											}
 										}
 									
-										if (pageRes.ReplacementFonts.Contains(pageRes.LastFontName))
+										if (encoded && pageRes.ReplacementFonts.Contains(pageRes.LastFontName))
 										{
 											var Xs = new XString();
 											Xs.start = tokeniser.LastStringStart - 1;
@@ -1109,8 +1114,11 @@ namespace PdfNET.Pdfa
 					var newCs = new PdfStream(b);
 					newCs.FlateCompress();
 					// The rewritten stream is added as a new object; the caller decides whether
-					// the page or the array entry points at it.
+					// the page or the array entry points at it. A form XObject keeps its own
+					// stream, so that takes the rewritten data too.
 					pirNewStream = stamper.Writer.AddToBody(newCs).IndirectReference;
+					if (PdfName.FORM.Equals(stream.GetAsName(PdfName.SUBTYPE)))
+						stream.SetData(b);
 				}
 			}
 			catch

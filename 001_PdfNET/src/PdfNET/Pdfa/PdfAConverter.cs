@@ -956,11 +956,13 @@ namespace PdfNET.Pdfa
 
                                 // Strings are decoded and re-encoded only for fonts that the
                                 // options allow to be replaced.
-                                if (hasRefEntries || (converterOptions.FontOptions.EmbedTrueTypeFonts && df.Type == DocFont.DocFontType.TrueType)
-                                    || (converterOptions.FontOptions.ReplaceStdType1 && df.Type == DocFont.DocFontType.Type1)
+                                if (hasRefEntries || (df != null && converterOptions.FontOptions.EmbedTrueTypeFonts && df.Type == DocFont.DocFontType.TrueType)
+                                    || (df != null && converterOptions.FontOptions.ReplaceStdType1 && df.Type == DocFont.DocFontType.Type1)
                                     )
                                 {
                                     MemoryStream stringBytes = new MemoryStream();
+                                    // A string that can't be decoded or encoded keeps its bytes.
+                                    bool encoded = true;
 
                                     if (df.ToUnicode != null)
                                     {
@@ -999,14 +1001,14 @@ namespace PdfNET.Pdfa
 
                                             pageRes.AddString(pageRes.LastFontName,value);
                                         }
-                                        catch { }
+                                        catch { encoded = false; }
                                     }
                                     else
                                     {
                                         // Without a ToUnicode map, each code goes through the
                                         // font's Differences first and its named base encoding
                                         // second. CR and LF are skipped. A code that the encoding
-                                        // maps to default(char) is left out of value.
+                                        // maps to default(char) is kept as it is.
                                         for (int i = 0; i < tokenizer.StringValue.Length; i++)
                                         {
                                             char ch = tokenizer.StringValue[i];
@@ -1028,9 +1030,9 @@ namespace PdfNET.Pdfa
                                                 {
 
                                                     ch = cnew;
-
-                                                    value += ch;
                                                 }
+
+                                                value += ch;
                                             }
                                         }
 
@@ -1078,10 +1080,10 @@ namespace PdfNET.Pdfa
                                             }
 
                                         }
-                                        catch { }
+                                        catch { encoded = false; }
                                     }
 
-                                   if (pageRes.ReplacementFonts.Contains(pageRes.LastFontName))
+                                   if (encoded && pageRes.ReplacementFonts.Contains(pageRes.LastFontName))
                                     {
                                         XString xstr = new XString();
                                         // Starts one byte before the reported string start, so the
@@ -1219,13 +1221,15 @@ namespace PdfNET.Pdfa
                         b = ReplaceBytes(b, repList[i].start, repList[i].end, repList[i].data);
                     }
 
-                    // The rewritten bytes go into a new Flate-compressed stream added to the body.
-                    // The original stream object is left as it was, and the caller decides where
-                    // to point at the new one.
+                    // The rewritten bytes go into a new Flate-compressed stream added to the body,
+                    // and the caller decides where to point at the new one. A form XObject keeps
+                    // its own stream, so that takes the rewritten data too.
                     PdfStream newStream = new PdfStream(b);
                     newStream.FlateCompress();
 
                     pirNewStream = stamper.Writer.AddToBody(newStream).IndirectReference;
+                    if (PdfName.FORM.Equals(stream.GetAsName(PdfName.SUBTYPE)))
+                        stream.SetData(b);
                 }
             }
             catch
