@@ -289,7 +289,7 @@ namespace PdfNET.Tests
 
         /// <summary>
         /// The source with a transparency group, an additional action and a file attachment
-        /// annotation on its page.
+        /// annotation on its page, and an output intent without its subtype.
         /// </summary>
         private string SourceWithGroupAndAction()
         {
@@ -305,6 +305,9 @@ namespace PdfNET.Tests
                 var aa = new PdfDictionary();
                 aa.Put(PdfName.O, PdfAction.JavaScript("app.alert('open');", stamper.Writer));
                 page.Put(PdfName.Aa, aa);
+                var intent = new PdfDictionary(PdfName.Outputintent);
+                intent.Put(PdfName.Outputconditionidentifier, new PdfString("Custom"));
+                reader.Catalog.Put(PdfName.Outputintents, new PdfArray(intent));
                 stamper.AddAnnotation(PdfAnnotation.CreateFileAttachment(stamper.Writer, new Rectangle(10, 10, 30, 30), "a file", new byte[] { 1 }, "a.txt", "a.txt"), 1);
                 stamper.Close();
             }
@@ -323,6 +326,7 @@ namespace PdfNET.Tests
                 Assert.Contains(converter.Errors, e => e.Error == PdfAError.TransparencyGroup && e.Corrected);
                 Assert.Contains(converter.Errors, e => e.Error == PdfAError.PageAdditionalAction && e.Corrected);
                 Assert.Contains(converter.Errors, e => e.Error == PdfAError.AnnotProhibited && e.Corrected);
+                Assert.Contains(converter.Errors, e => e.Error == PdfAError.OutputIntentSubtype && e.Corrected);
             }
             var mended = new iTextSharp.text.pdf.PdfReader(Path.Combine(dir, "mended.pdf"));
             Assert.Null(mended.GetPageN(1).Get(PdfName.Group));

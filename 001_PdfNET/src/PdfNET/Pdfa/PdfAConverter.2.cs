@@ -2781,9 +2781,8 @@ namespace PdfNET.Pdfa
 					{
 						if (!d.Contains(PdfName.S))
 							AddError(PdfAError.OutputIntentSubtype).ISO = "6.2.2";
-						// A missing S was already reported above; GetAsName then returns null and
-						// the Equals call throws.
-						if(!d.GetAsName(PdfName.S).Equals(PdfName.GTS_PDFA1))
+						// A missing S was already reported above.
+						else if(!PdfName.GTS_PDFA1.Equals(d.GetAsName(PdfName.S)))
 							AddError(PdfAError.OutputIntentSubtype).ISO = "6.2.2";
 
 						if(!d.Contains(PdfName.OUTPUTCONDITIONIDENTIFIER))

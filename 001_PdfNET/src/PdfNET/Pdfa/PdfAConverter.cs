@@ -2764,7 +2764,7 @@ namespace PdfNET.Pdfa
 							AddError(PdfAError.OutputIntentSubtype).ISO = "6.2.2";
 						}
 						
-						if (!p_oi_dict.GetAsName(PdfName.S).Equals(PdfName.GTS_PDFA1))
+						else if (!PdfName.GTS_PDFA1.Equals(p_oi_dict.GetAsName(PdfName.S)))
 						{
 							AddError(PdfAError.OutputIntentSubtype).ISO = "6.2.2";
 						}
