@@ -544,6 +544,14 @@ namespace PdfLL
 								case '\\':
 									d = c;
 									break;
+								case '\r':
+								case '\n':
+									// A backslash before an end of line continues the string; both
+									// are dropped, CR LF together.
+									Forward ();
+									if (c == '\r' && CurrentChar () == '\n')
+										Forward ();
+									continue;
 							}
 
 							if (IsOctal ((byte)c))

@@ -217,7 +217,8 @@ namespace PdfLL {
         }
 
         public void Dispose() {
-            if (stm != null)
+            // A stream handed in by the caller stays the caller's to close.
+            if (stm != null && isInternalStm)
                 stm.Dispose();
             stm = null;
         }
@@ -228,8 +229,11 @@ namespace PdfLL {
             {
                 if (!Xref.IsFree && Xref.Offset != 0)
                 {
-                    PdfIndirectObject ptmp = new PdfIndirectObject(Xref.Offset);
-                    parser.ReadIndirectObjectFrom(Xref.Offset, true);
+                    PdfIndirectObject ptmp = parser.ReadIndirectObjectFrom(Xref.Offset, true);
+                    // Each object read is kept where GetPdfObject looks for it.
+                    int index = xref.IndirectObjects.IndexOf(ptmp);
+                    if (index >= 0 && xref.IndirectObjects[index].Direct == null)
+                        xref.IndirectObjects[index].Direct = ptmp.Direct;
                 }
             }
         }
@@ -238,6 +242,8 @@ namespace PdfLL {
         {
             if (obj.GetType() == typeof(PdfIndirectObject)) {
                 int index = xref.IndirectObjects.IndexOf(obj as PdfIndirectObject);
+                // An object the xref does not hold, or that failed to parse, is null.
+                if (index < 0) return null;
                 PdfIndirectObject tmp = xref.IndirectObjects[index];
                 if (tmp.Direct != null) return tmp.Direct;
                 PdfIndirectObject read = parser.ReadIndirectObjectFrom(tmp.Offset, true);
@@ -250,6 +256,7 @@ namespace PdfLL {
                 PdfIndirectObject tmpSearch = new PdfIndirectObject(tmp.Number, tmp.Generation);
 
                 int index = xref.IndirectObjects.IndexOf(tmpSearch);
+                if (index < 0) return null;
                 PdfIndirectObject indirect = xref.IndirectObjects[index];
                 if (indirect.Direct != null) return indirect.Direct;
 
