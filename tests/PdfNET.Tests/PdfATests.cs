@@ -35,6 +35,34 @@ namespace PdfNET.Tests
             return path;
         }
 
+        /// <summary>
+        /// A copy of <paramref name="source"/> named <paramref name="name"/>, changed through a stamper.
+        /// </summary>
+        private string Stamped(string source, string name, System.Action<iTextSharp.text.pdf.PdfReader, PdfStamper> change)
+        {
+            string path = Path.Combine(dir, name);
+            var reader = new iTextSharp.text.pdf.PdfReader(source);
+            using (var fs = new FileStream(path, FileMode.Create))
+            {
+                var stamper = new PdfStamper(reader, fs);
+                change(reader, stamper);
+                stamper.Close();
+            }
+            reader.Close();
+            return path;
+        }
+
+        /// <summary>
+        /// Converts at the default level, closing the demo message box, and opens the result.
+        /// </summary>
+        private iTextSharp.text.pdf.PdfReader Converted(string source)
+        {
+            string dest = Path.Combine(dir, Path.GetFileNameWithoutExtension(source) + "-a.pdf");
+            using (var converter = new PdfAConverter())
+                Pdfs.ClosingWindows(() => converter.Convert(source, dest));
+            return new iTextSharp.text.pdf.PdfReader(dest);
+        }
+
         private static void AssertPdfA(string pdf, string part, string conformance)
         {
             var reader = new iTextSharp.text.pdf.PdfReader(pdf);
@@ -148,11 +176,8 @@ namespace PdfNET.Tests
         {
             // An unembedded TrueType font "DejaVuSansMonoBook", which holds the names of both DejaVu
             // Sans Mono and DejaVu Sans.
-            string source = Path.Combine(dir, "mono.pdf");
-            var reader = new iTextSharp.text.pdf.PdfReader(Source());
-            using (var fs = new FileStream(source, FileMode.Create))
+            string source = Stamped(Source(), "mono.pdf", (reader, stamper) =>
             {
-                var stamper = new PdfStamper(reader, fs);
                 PdfDictionary fonts = reader.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Font);
                 foreach (PdfName name in fonts.Keys)
                 {
@@ -160,15 +185,9 @@ namespace PdfNET.Tests
                     font.Put(PdfName.Basefont, new PdfName("DejaVuSansMonoBook"));
                     font.Put(PdfName.Subtype, PdfName.Truetype);
                 }
-                stamper.Close();
-            }
-            reader.Close();
-            string dest = Path.Combine(dir, "mono-a.pdf");
+            });
 
-            using (var converter = new PdfAConverter())
-                Pdfs.ClosingWindows(() => converter.Convert(source, dest));
-
-            var result = new iTextSharp.text.pdf.PdfReader(dest);
+            var result = Converted(source);
             PdfDictionary resultFonts = result.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Font);
             string[] names = resultFonts.Keys.Select(n => ((PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(resultFonts.Get(n))).GetAsName(PdfName.Basefont).ToString()).ToArray();
             result.Close();
@@ -179,11 +198,8 @@ namespace PdfNET.Tests
         public void ColourSpacesStayColourSpaces()
         {
             // A spot colour with a CMYK alternate, in the page's resources.
-            string source = Path.Combine(dir, "spot.pdf");
-            var reader = new iTextSharp.text.pdf.PdfReader(Source());
-            using (var fs = new FileStream(source, FileMode.Create))
+            string source = Stamped(Source(), "spot.pdf", (reader, stamper) =>
             {
-                var stamper = new PdfStamper(reader, fs);
                 var tint = new PdfDictionary();
                 tint.Put(new PdfName("FunctionType"), new PdfNumber(2));
                 tint.Put(PdfName.Domain, new PdfArray(new float[] { 0, 1 }));
@@ -212,15 +228,9 @@ namespace PdfNET.Tests
                 xobjects.Put(new PdfName("Im0"), stamper.Writer.AddToBody(image).IndirectReference);
                 reader.GetPageN(1).GetAsDict(PdfName.Resources).Put(PdfName.Xobject, xobjects);
                 stamper.GetOverContent(1).SetLiteral("/CS0 cs 1 scn 10 10 50 50 re f q 50 0 0 50 100 100 cm /Im0 Do Q\n");
-                stamper.Close();
-            }
-            reader.Close();
-            string dest = Path.Combine(dir, "spot-a.pdf");
+            });
 
-            using (var converter = new PdfAConverter())
-                Pdfs.ClosingWindows(() => converter.Convert(source, dest));
-
-            var result = new iTextSharp.text.pdf.PdfReader(dest);
+            var result = Converted(source);
             PdfArray converted = result.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Colorspace).GetAsArray(new PdfName("CS0"));
             PdfObject alternate = iTextSharp.text.pdf.PdfReader.GetPdfObject(converted[2]);
             var convertedImage = (PdfDictionary)iTextSharp.text.pdf.PdfReader.GetPdfObject(result.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Xobject).Get(new PdfName("Im0")));
@@ -249,25 +259,16 @@ namespace PdfNET.Tests
                 writer.DirectContent.AddTemplate(form, 100, 700);
                 doc.Close();
             }
-            string encoded = Path.Combine(dir, "form-mac.pdf");
-            var reader = new iTextSharp.text.pdf.PdfReader(source);
-            using (var fs = new FileStream(encoded, FileMode.Create))
+            string encoded = Stamped(source, "form-mac.pdf", (reader, stamper) =>
             {
-                var stamper = new PdfStamper(reader, fs);
                 var encoding = new PdfDictionary(PdfName.Encoding);
                 encoding.Put(PdfName.Baseencoding, PdfName.MacRomanEncoding);
                 for (int i = 1; i < reader.XrefSize; i++)
                     if (iTextSharp.text.pdf.PdfReader.GetPdfObject(reader.GetPdfObject(i)) is PdfDictionary font && PdfName.Font.Equals(font.GetAsName(PdfName.TYPE)))
                         font.Put(PdfName.Encoding, encoding);
-                stamper.Close();
-            }
-            reader.Close();
-            string dest = Path.Combine(dir, "form-a.pdf");
+            });
 
-            using (var converter = new PdfAConverter())
-                Pdfs.ClosingWindows(() => converter.Convert(encoded, dest));
-
-            var result = new iTextSharp.text.pdf.PdfReader(dest);
+            var result = Converted(encoded);
             var xobjects = result.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Xobject);
             var converted = (PrStream)iTextSharp.text.pdf.PdfReader.GetPdfObject(xobjects.Get(xobjects.Keys.First()));
             string content = Encoding.ASCII.GetString(iTextSharp.text.pdf.PdfReader.GetStreamBytes(converted));
@@ -293,11 +294,8 @@ namespace PdfNET.Tests
         /// </summary>
         private string SourceWithGroupAndAction()
         {
-            string path = Path.Combine(dir, "group.pdf");
-            var reader = new iTextSharp.text.pdf.PdfReader(Source());
-            using (var fs = new FileStream(path, FileMode.Create))
+            return Stamped(Source(), "group.pdf", (reader, stamper) =>
             {
-                var stamper = new PdfStamper(reader, fs);
                 PdfDictionary page = reader.GetPageN(1);
                 var group = new PdfDictionary(PdfName.Group);
                 group.Put(PdfName.S, PdfName.Transparency);
@@ -309,10 +307,7 @@ namespace PdfNET.Tests
                 intent.Put(PdfName.Outputconditionidentifier, new PdfString("Custom"));
                 reader.Catalog.Put(PdfName.Outputintents, new PdfArray(intent));
                 stamper.AddAnnotation(PdfAnnotation.CreateFileAttachment(stamper.Writer, new Rectangle(10, 10, 30, 30), "a file", new byte[] { 1 }, "a.txt", "a.txt"), 1);
-                stamper.Close();
-            }
-            reader.Close();
-            return path;
+            });
         }
 
         [Fact]
