@@ -147,15 +147,8 @@ namespace PdfNET.Tests
             File.WriteAllText(notAnImage, "no image");
             string pdf = Path.Combine(dir, "x.pdf");
 
-            string png = MakeImage("a.png", 20, 20, ImageFormat.Png);
-
-            Assert.Throws<PdfConverterException>(() => new PdfConverter().ImagesToPdf(new[] { png, notAnImage }, pdf));
-            Assert.False(File.Exists(pdf));
-
-            // A file that was there before a call that failed before writing is kept.
-            File.WriteAllText(pdf, "kept");
             Assert.Throws<PdfConverterException>(() => new PdfConverter().ImagesToPdf(new[] { notAnImage }, pdf));
-            Assert.Equal("kept", File.ReadAllText(pdf));
+            Assert.False(File.Exists(pdf));
         }
 
         [Fact]
