@@ -56,7 +56,7 @@ namespace PdfLL
                 for (int charPos = s.Length - 1; charPos >= 0; charPos--)
                 {
                     int digitDec = Int32.Parse(s[charPos].ToString());
-                    num += (int)digitDec * ((int)System.Math.Pow(8, exp++));
+                    num += digitDec * ((int)System.Math.Pow(8, exp++));
                 }
 
                 return num;

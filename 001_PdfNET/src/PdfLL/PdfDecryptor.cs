@@ -8,12 +8,12 @@ namespace PdfLL {
         private PdfReader reader;
 
         private static readonly byte[] pad = {
-                                                 (byte) 0x28, (byte) 0xBF, (byte) 0x4E, (byte) 0x5E, (byte) 0x4E, (byte) 0x75,
-                                                 (byte) 0x8A, (byte) 0x41, (byte) 0x64, (byte) 0x00, (byte) 0x4E, (byte) 0x56,
-                                                 (byte) 0xFF, (byte) 0xFA, (byte) 0x01, (byte) 0x08, (byte) 0x2E, (byte) 0x2E,
-                                                 (byte) 0x00, (byte) 0xB6, (byte) 0xD0, (byte) 0x68, (byte) 0x3E, (byte) 0x80,
-                                                 (byte) 0x2F, (byte) 0x0C, (byte) 0xA9, (byte) 0xFE, (byte) 0x64, (byte) 0x53,
-                                                 (byte) 0x69, (byte) 0x7A
+                                                 0x28, 0xBF, 0x4E, 0x5E, 0x4E, 0x75,
+                                                 0x8A, 0x41, 0x64, 0x00, 0x4E, 0x56,
+                                                 0xFF, 0xFA, 0x01, 0x08, 0x2E, 0x2E,
+                                                 0x00, 0xB6, 0xD0, 0x68, 0x3E, 0x80,
+                                                 0x2F, 0x0C, 0xA9, 0xFE, 0x64, 0x53,
+                                                 0x69, 0x7A
                                              };
 
         private static byte[] PadPassword(byte[] password) {

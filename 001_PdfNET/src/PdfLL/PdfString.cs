@@ -61,7 +61,7 @@ namespace PdfLL
 					// fewer codes than pairs.
 					try {
 						char chCode = (char)int.Parse (temp, System.Globalization.NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture);
-						codes.Add((int)chCode);
+						codes.Add(chCode);
 					} catch {
 					}
 				}

@@ -166,7 +166,7 @@ namespace PdfLL
                     }
                     else
                     {
-                        text += LatinCharSetEncoding.CharCodeToUnicodeChar((int)c, options.ToString()).ToString();
+                        text += LatinCharSetEncoding.CharCodeToUnicodeChar(c, options.ToString()).ToString();
                     }
 			    }
 			    return text;

@@ -348,18 +348,18 @@ namespace PdfNET
 
             // With a stamper the button goes on the existing page; otherwise it is written through
             // the plain writer.
-            if ((PdfStamper)s != null)
+            if (s != null)
             {
                 s.AddAnnotation(annot, this.pageNr);
             }
-            else if ((PdfWriter)w != null)
+            else if (w != null)
             {
                 w.AddAnnotation(annot, this.pageNr);
             }
 
             // Every field named "fld" with a single widget and a state action also gets this layer
             // added to the state array of its action.
-            if ((PdfStamper)s != null)
+            if (s != null)
                 //mark annots, created by PdfStamper
                 foreach (string fieldname in s.AcroFields.Fields.Keys)
                 {

@@ -545,7 +545,7 @@ public void ImageToPdf(string imageFilePath, string pdfFilePath)
                     PdfVersion v = PdfVersion.PdfA1B;
                     // Values 3 to 8 select PDF/A-1a through 3b. Any other value, including the
                     // default 4, gives PdfA1B.
-                    switch ((int)conformance)
+                    switch (conformance)
                     {
                         case 3:
                             v = PdfVersion.PdfA1A;
@@ -865,14 +865,14 @@ public void ImageToPdf(string imageFilePath, string pdfFilePath)
                                         // Example: a Text annotation with F = 2 (Hidden) ends with
                                         // 4 | 8 | 16 = 28.
                                         int f = annot.GetAsNumber(PdfName.F).IntValue;
-                                        f = f & (~(int)PdfAnnotation.FLAGS_INVISIBLE);
-                                        f = f & (~(int)PdfAnnotation.FLAGS_HIDDEN);
-                                        f = f & (~(int)PdfAnnotation.FLAGS_NOVIEW);
-                                        f = f | (int)PdfAnnotation.FLAGS_PRINT;
+                                        f = f & (~PdfAnnotation.FLAGS_INVISIBLE);
+                                        f = f & (~PdfAnnotation.FLAGS_HIDDEN);
+                                        f = f & (~PdfAnnotation.FLAGS_NOVIEW);
+                                        f = f | PdfAnnotation.FLAGS_PRINT;
                                         if (subtype.Equals(PdfName.TEXT))
                                         {
-                                            f = f | (int)PdfAnnotation.FLAGS_NOROTATE;
-                                            f = f | (int)PdfAnnotation.FLAGS_NOZOOM;
+                                            f = f | PdfAnnotation.FLAGS_NOROTATE;
+                                            f = f | PdfAnnotation.FLAGS_NOZOOM;
                                         }
 
                                         annot.Put(PdfName.F, new PdfNumber(f));
@@ -882,11 +882,11 @@ public void ImageToPdf(string imageFilePath, string pdfFilePath)
                                         // A missing F counts as 0, so the annotation still
                                         // receives the print flag.
                                         int f = 0;
-                                        f = f | (int)PdfAnnotation.FLAGS_PRINT;
+                                        f = f | PdfAnnotation.FLAGS_PRINT;
                                         if (subtype.Equals(PdfName.TEXT))
                                         {
-                                            f = f | (int)PdfAnnotation.FLAGS_NOROTATE;
-                                            f = f | (int)PdfAnnotation.FLAGS_NOZOOM;
+                                            f = f | PdfAnnotation.FLAGS_NOROTATE;
+                                            f = f | PdfAnnotation.FLAGS_NOZOOM;
                                         }
 
                                         annot.Put(PdfName.F, new PdfNumber(f));
@@ -1147,7 +1147,7 @@ public void ImageToPdf(string imageFilePath, string pdfFilePath)
                 PdfVersion v = PdfVersion.PdfA1B;
 
                 // Uses the same mapping as FixIncorrectPages; 4 and unknown values keep PdfA1B.
-                switch ((int)conformance)
+                switch (conformance)
                 {
                     case 3:
                         v = PdfVersion.PdfA1A;

@@ -349,7 +349,7 @@ namespace PdfNET
                                     dm.Apply(stamper.GetOverContent(page), size);
                                }
 
-                                ((DocWriter)stamper.Writer).CloseStream = false;
+                                stamper.Writer.CloseStream = false;
                                 stamper.Close();
                                 rd.Close();
                                 rd = null;
@@ -560,7 +560,7 @@ namespace PdfNET
                                     dm.Apply(stamper.GetOverContent(page), size);
                                 }
 
-                                ((DocWriter)stamper.Writer).CloseStream = false;
+                                stamper.Writer.CloseStream = false;
                                 stamper.Close();
                                 rd.Close();
                                 rd = null;
@@ -777,7 +777,7 @@ namespace PdfNET
                                     dm.Apply(stamper.GetOverContent(page), size);
                                 }
 
-                                ((DocWriter)stamper.Writer).CloseStream = false;
+                                stamper.Writer.CloseStream = false;
                                 stamper.Close();
                                 rd.Close();
                                 rd = null;

@@ -297,7 +297,7 @@ namespace PdfNET.Pdfa
 			else
 				iccprofile = new PdfICCBased(ICC_Profile.GetInstance(Resources.EuropeISOCoatedFOGRA27));
 
-			((PdfDictionary)iccprofile).Remove(PdfName.ALTERNATE);
+			iccprofile.Remove(PdfName.ALTERNATE);
 			pdfDictionary.Put(PdfName.DESTOUTPUTPROFILE, stamper.Writer.AddToBody(iccprofile).IndirectReference);
 
 			var catalogArray = stamper.Reader.Catalog.GetAsArray(PdfName.OUTPUTINTENTS);
@@ -2710,7 +2710,7 @@ namespace PdfNET.Pdfa
 
 			if(reader.Catalog.Contains(PdfName.OPENACTION))
 			{
-				var p = PdfReader.GetPdfObjectRelease(reader.Catalog.Get(PdfName.OPENACTION)) as PdfObject;
+				var p = PdfReader.GetPdfObjectRelease(reader.Catalog.Get(PdfName.OPENACTION));
 				if(p != null && !p.IsArray() && p.IsDictionary())
 				{
 					var path = p as PdfDictionary;

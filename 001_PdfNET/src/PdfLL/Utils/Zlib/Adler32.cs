@@ -14,8 +14,8 @@ namespace PdfLL.Utils.Zlib
 			{
 				return 1L;
 			}
-			long s1 = adler & unchecked((int)(0xffff));
-			long s2 = (adler >> 16) & unchecked((int)(0xffff));
+			long s1 = adler & 0xffff;
+			long s2 = (adler >> 16) & 0xffff;
 			
             while (len > 0)
 			{
@@ -23,27 +23,27 @@ namespace PdfLL.Utils.Zlib
 				len -= n;
                 while (n >= 16)
                 {
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
                     n -= 16;
                 }
                 while (n != 0)
                 {
-                    s1 += (buf[index++] & unchecked((int)(0xff))); s2 += s1;
+                    s1 += (buf[index++] & 0xff); s2 += s1;
                     n--;
                 }
                 s1 %= BASE;
