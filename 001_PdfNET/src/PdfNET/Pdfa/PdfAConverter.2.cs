@@ -2362,34 +2362,34 @@ namespace PdfNET.Pdfa
 					var changed = false;
 					// Flag bits: 1 Invisible, 2 Hidden, 4 Print, 32 NoView; Text annotations also
 					// need 8 NoZoom and 16 NoRotate.
-					if ((val & 4) != 4) //print
+					if ((val & PdfAnnotation.FLAGS_PRINT) != PdfAnnotation.FLAGS_PRINT) //print
 					{
 						changed = true;
 					}
 
-					if ((val & 32) != 0)
+					if ((val & PdfAnnotation.FLAGS_NOVIEW) != 0)
 					{
 						changed = true;
 					}
 
-					if ((val & 1) != 0)
+					if ((val & PdfAnnotation.FLAGS_INVISIBLE) != 0)
 					{
 						changed = true;
 					}
 
-					if ((val & 2) != 0)
+					if ((val & PdfAnnotation.FLAGS_HIDDEN) != 0)
 					{
 						changed = true;
 					}
 
 					if(subtype.Equals(PdfName.TEXT))
 					{
-						if((val & 8) != 8)
+						if((val & PdfAnnotation.FLAGS_NOZOOM) != PdfAnnotation.FLAGS_NOZOOM)
 						{
 							changed = true;
 						}
 
-						if((val & 16) != 16)
+						if((val & PdfAnnotation.FLAGS_NOROTATE) != PdfAnnotation.FLAGS_NOROTATE)
 						{
 							changed = true;
 						}
@@ -2406,15 +2406,15 @@ namespace PdfNET.Pdfa
 
 			// Sets Print and clears Hidden, NoView and Invisible. For example 2 (Hidden) becomes
 			// 4, and for a Text annotation 28.
-			f |= (1 << 2);
-			f &= ~(1 << 1);
-			f &= ~(1 << 5);
-			f &= ~(1 << 0);
+			f |= PdfAnnotation.FLAGS_PRINT;
+			f &= ~PdfAnnotation.FLAGS_HIDDEN;
+			f &= ~PdfAnnotation.FLAGS_NOVIEW;
+			f &= ~PdfAnnotation.FLAGS_INVISIBLE;
 
 			if(subtype.Equals(PdfName.TEXT))
 			{
-				f |= (1 << 3);
-				f |= (1 << 4);
+				f |= PdfAnnotation.FLAGS_NOZOOM;
+				f |= PdfAnnotation.FLAGS_NOROTATE;
 			}
 
 			if(perr2 != null)

@@ -2368,15 +2368,15 @@ namespace PdfNET.Pdfa
 					int flagsvalue = flagsNumber.IntValue;
 
 					bool err = false;
-					if ((flagsvalue & 4) != 4) err = true;
-					if ((flagsvalue & 32) != 0) err = true;
-					if ((flagsvalue & 1 )!= 0) err = true;
-					if ((flagsvalue & 2) != 0) err = true;
+					if ((flagsvalue & PdfAnnotation.FLAGS_PRINT) != PdfAnnotation.FLAGS_PRINT) err = true;
+					if ((flagsvalue & PdfAnnotation.FLAGS_NOVIEW) != 0) err = true;
+					if ((flagsvalue & PdfAnnotation.FLAGS_INVISIBLE )!= 0) err = true;
+					if ((flagsvalue & PdfAnnotation.FLAGS_HIDDEN) != 0) err = true;
 
 					if (subtype.Equals(PdfName.TEXT))
 					{
-						if ((flagsvalue & 8) != 8) err = true;
-						if ((flagsvalue & 16) != 16) err = true;
+						if ((flagsvalue & PdfAnnotation.FLAGS_NOZOOM) != PdfAnnotation.FLAGS_NOZOOM) err = true;
+						if ((flagsvalue & PdfAnnotation.FLAGS_NOROTATE) != PdfAnnotation.FLAGS_NOROTATE) err = true;
 					}
 
 					if (err)
@@ -2396,15 +2396,15 @@ namespace PdfNET.Pdfa
 			// The correction forces bit value 4 on and clears values 1, 2 and 32. Text annotations
 			// also get 8 and 16. For example, F = 33 becomes 33|4 = 37, then 37 & ~32 = 5, then 5
 			// & ~1 = 4. A Text annotation ends at 4|8|16 = 28.
-			flags |= 4;
-			flags &= ~(1 << 1);
-			flags &= ~(1 << 5);
-			flags &= ~(1);
+			flags |= PdfAnnotation.FLAGS_PRINT;
+			flags &= ~PdfAnnotation.FLAGS_HIDDEN;
+			flags &= ~PdfAnnotation.FLAGS_NOVIEW;
+			flags &= ~PdfAnnotation.FLAGS_INVISIBLE;
 
 			if (subtype.Equals(PdfName.TEXT))
 			{
-				flags |= (1<< 3);
-				flags |= (1 << 4);
+				flags |= PdfAnnotation.FLAGS_NOZOOM;
+				flags |= PdfAnnotation.FLAGS_NOROTATE;
 			}
 
 			if (AnnFlagErr != null)
