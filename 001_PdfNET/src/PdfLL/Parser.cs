@@ -872,22 +872,22 @@ namespace PdfLL
 			PdfIndirectReference indRef = null;
 
 
-			string Strobj = Current (2);
-			if (Strobj == "<<") { //dictionary
+			string start = Current (2);
+			if (start == "<<") { //dictionary
 				return ReadDictionary ();
 			}
-			if (Strobj [0] == '[') { //array
+			if (start [0] == '[') { //array
 				return ReadArray ();
 			}
-			if (Strobj [0] == '(' || Strobj [0] == '<') { //string
+			if (start [0] == '(' || start [0] == '<') { //string
 				return ReadString ();
 			}
-			if (Strobj [0] == '/') { //name
+			if (start [0] == '/') { //name
 				return ReadName ();
 			}
 			// A leading digit, sign or dot is tried as a reference first, then as a plain number,
 			// since "1 0 R" also starts with a number.
-			if (IsDigit ((byte)Strobj [0], true)) { //kids
+			if (IsDigit ((byte)start [0], true)) { //kids
 				if (TryReadIndirectReference (out indRef)) {
 					return indRef;
 				}

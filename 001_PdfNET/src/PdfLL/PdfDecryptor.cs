@@ -19,10 +19,10 @@ namespace PdfLL {
         private static byte[] PadPassword(byte[] password) {
             byte[] result = new byte[32];
 
-            List<byte> foo = new List<byte>(password);
-            foo.AddRange(pad);
+            List<byte> padded = new List<byte>(password);
+            padded.AddRange(pad);
 
-            foo.CopyTo(0, result, 0, 32);
+            padded.CopyTo(0, result, 0, 32);
             return result;
         }
         

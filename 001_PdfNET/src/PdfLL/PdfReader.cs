@@ -40,9 +40,9 @@ namespace PdfLL {
             }
             if (parent.ContainsKey(PdfName.Kids)) { //It contains indirect (direct) references.
                 foreach (PdfObject obj in GetPdfObject(parent[PdfName.Kids]) as PdfArray) {
-                    PdfDictionary ktmp = GetPdfObject(obj) as PdfDictionary;
+                    PdfDictionary kid = GetPdfObject(obj) as PdfDictionary;
 
-                    ReadPages(ktmp, result);
+                    ReadPages(kid, result);
                 }
                 return;
             }
@@ -191,12 +191,12 @@ namespace PdfLL {
 
             MemoryStream ms = new MemoryStream();
             const int READ_BUFFER = 67108864; //64 MB
-            byte[] oram = new byte[READ_BUFFER];
-            int so = 0;
+            byte[] buffer = new byte[READ_BUFFER];
+            int read = 0;
 
             using (FileStream stm = new FileStream(filePath, FileMode.Open, FileAccess.Read)) {
-                while ((so = stm.Read(oram, 0, READ_BUFFER)) > 0) {
-                    ms.Write(oram, 0, so);
+                while ((read = stm.Read(buffer, 0, READ_BUFFER)) > 0) {
+                    ms.Write(buffer, 0, read);
                     Thread.Sleep(0); //In case of large files.. delete this for performance.
                 }
             }
@@ -225,11 +225,11 @@ namespace PdfLL {
 
         public void ReadAllObjects()
         {
-            foreach (PdfXrefEntry Xref in xref.Entries)
+            foreach (PdfXrefEntry entry in xref.Entries)
             {
-                if (!Xref.IsFree && Xref.Offset != 0)
+                if (!entry.IsFree && entry.Offset != 0)
                 {
-                    PdfIndirectObject ptmp = parser.ReadIndirectObjectFrom(Xref.Offset, true);
+                    PdfIndirectObject ptmp = parser.ReadIndirectObjectFrom(entry.Offset, true);
                     // Each object read is kept where GetPdfObject looks for it.
                     int index = xref.IndirectObjects.IndexOf(ptmp);
                     if (index >= 0 && xref.IndirectObjects[index].Direct == null)

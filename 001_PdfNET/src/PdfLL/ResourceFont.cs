@@ -17,7 +17,7 @@ namespace PdfLL
         private bool hasUnicodeCMap=false;
         private PdfObject encoding;
         private Dictionary<string,int> differences;
-        private Dictionary<int, string> differences1;
+        private Dictionary<int, string> differencesByCode;
 
         private void ReadToUnicode()
 	    {
@@ -52,7 +52,7 @@ namespace PdfLL
 				    PdfArray array = reader.GetPdfObject( pdfencoding[ PdfName.Differences ] ) as PdfArray;
 				    int difValue = -1;
 				    differences = new Dictionary<string,int>();
-                    differences1 = new Dictionary<int,string>();
+                    differencesByCode = new Dictionary<int,string>();
 				    // A number sets the next code and each following name takes one code, e.g. [32
 				    // /a /b] maps 32 to a and 33 to b.
 				    foreach( PdfObject dobj in array )
@@ -62,7 +62,7 @@ namespace PdfLL
 					    else if( dobj.IsName )
 					    {
 						    differences[ dobj.ToString().TrimStart(new char[]{'/'}) ] = difValue;
-						    differences1[difValue] = dobj.ToString().TrimStart(new char[]{'/'});
+						    differencesByCode[difValue] = dobj.ToString().TrimStart(new char[]{'/'});
 						    difValue++;
 					    }
 				    }
@@ -137,9 +137,9 @@ namespace PdfLL
 			    {
                     // Each byte is one code; codes without a Differences entry fall back to UTF
                     // decoding of that single byte.
-                    if (differences1.ContainsKey(str.RawBytes[i]))
+                    if (differencesByCode.ContainsKey(str.RawBytes[i]))
                     {
-                        text += ((char)AdobeGlyphlist.NameToUnicode( differences1[ str.RawBytes[i] ] )).ToString();
+                        text += ((char)AdobeGlyphlist.NameToUnicode( differencesByCode[ str.RawBytes[i] ] )).ToString();
                     }
                     else
                     {
