@@ -262,11 +262,11 @@ namespace PdfNET
             outDic.Put(PdfName.OUTPUTCONDITIONIDENTIFIER, new PdfString("sRGB IEC61966-2.1"));
             outDic.Put(PdfName.INFO, new PdfString("sRGB IEC61966-2.1"));
             outDic.Put(PdfName.S, PdfName.GTS_PDFA1);
-            PdfICCBased B = new PdfICCBased(ICC_Profile.GetInstance(Resources.srgb));
+            PdfICCBased iccProfile = new PdfICCBased(ICC_Profile.GetInstance(Resources.srgb));
             // The Alternate entry is removed from the ICC stream before it is added to the body as
             // an indirect object that the output intent points to.
-            B.Remove(PdfName.ALTERNATE);
-            outDic.Put(PdfName.DESTOUTPUTPROFILE, writer.AddToBody(B).IndirectReference);
+            iccProfile.Remove(PdfName.ALTERNATE);
+            outDic.Put(PdfName.DESTOUTPUTPROFILE, writer.AddToBody(iccProfile).IndirectReference);
             // Replaces any OutputIntents already in the extra catalog with a single sRGB intent.
             writer.ExtraCatalog.Put(PdfName.OUTPUTINTENTS, new PdfArray(outDic));
         }
@@ -296,17 +296,17 @@ namespace PdfNET
 
             // The subtype is GTS_PDFA1 for every PDF/A level chosen.
             outDic.Put(PdfName.S, PdfName.GTS_PDFA1);
-            PdfICCBased B = null;
+            PdfICCBased iccProfile = null;
             if (rgb)
             {
-                B = new PdfICCBased(ICC_Profile.GetInstance(Resources.sRGB_Color_Space_Profile));
+                iccProfile = new PdfICCBased(ICC_Profile.GetInstance(Resources.sRGB_Color_Space_Profile));
             }
             else
             {
-                B = new PdfICCBased(ICC_Profile.GetInstance(Resources.EuropeISOCoatedFOGRA27));
+                iccProfile = new PdfICCBased(ICC_Profile.GetInstance(Resources.EuropeISOCoatedFOGRA27));
             }
-            B.Remove(PdfName.ALTERNATE);
-            outDic.Put(PdfName.DESTOUTPUTPROFILE, writer.AddToBody(B).IndirectReference);
+            iccProfile.Remove(PdfName.ALTERNATE);
+            outDic.Put(PdfName.DESTOUTPUTPROFILE, writer.AddToBody(iccProfile).IndirectReference);
 
             var ar = writer.ExtraCatalog.GetAsArray(PdfName.OUTPUTINTENTS);
             if (ar != null)

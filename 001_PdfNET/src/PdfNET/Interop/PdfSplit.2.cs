@@ -140,7 +140,7 @@ namespace PdfNET.Interop
         /// Needs at least one number and every number at least 1; order and upper bound are checked
         /// later, once the page count is known.
         /// </summary>
-        private bool ValidatePageNumbers1()
+        private bool ValidatePageNumbers()
         {
             var pageNumbers = ParsePageNumbers();
             if (pageNumbers == null || pageNumbers.Length == 0)
@@ -158,9 +158,9 @@ namespace PdfNET.Interop
         }
         /// <summary>
         /// Requires strictly increasing numbers not above the page count, e.g. "3,3" or "5,2" fail.
-        /// It assumes the list is not empty, which ValidatePageNumbers1 has already checked.
+        /// It assumes the list is not empty, which ValidatePageNumbers has already checked.
         /// </summary>
-        private bool ValidatePageNumbers2(int max)
+        private bool ValidatePageNumbersAscending(int max)
         {
             var pageNumbers = ParsePageNumbers();
             if (pageNumbers[0] > max)
@@ -247,7 +247,7 @@ namespace PdfNET.Interop
                     try
                     {
                         int numberOfPages = reader.NumberOfPages;
-                        if (!ValidatePageNumbers2(numberOfPages))
+                        if (!ValidatePageNumbersAscending(numberOfPages))
                         {
                             ResetLastError(PdfSplitError.InvalidPageNumbers);
                             return false;
@@ -399,7 +399,7 @@ namespace PdfNET.Interop
                 ResetLastError(PdfSplitError.InvalidInputFile);
                 return false;
             }
-            if (!ValidatePageNumbers1())
+            if (!ValidatePageNumbers())
             {
                 ResetLastError(PdfSplitError.InvalidPageNumbers);
                 return false;

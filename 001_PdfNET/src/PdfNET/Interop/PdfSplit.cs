@@ -96,7 +96,7 @@ namespace PdfNET.Interop
             return list.ToArray();
         }
 
-        private bool ValidatePageNumbers1()
+        private bool ValidatePageNumbers()
         {
             var parsedNumbers = ParsePageNumbers();
             if (parsedNumbers == null || parsedNumbers.Length == 0)
@@ -111,10 +111,10 @@ namespace PdfNET.Interop
         }
 
         /// <summary>
-        /// Needs a non-empty list, which ValidatePageNumbers1 guarantees beforehand. Numbers must
+        /// Needs a non-empty list, which ValidatePageNumbers guarantees beforehand. Numbers must
         /// rise strictly and not exceed max, so duplicates are rejected.
         /// </summary>
-        private bool ValidatePageNumbers2(int max)
+        private bool ValidatePageNumbersAscending(int max)
         {
             var parsedNumbers = ParsePageNumbers();
 
@@ -211,7 +211,7 @@ namespace PdfNET.Interop
 
                     // Range checks run here because the page count is known only once the PDF is
                     // open.
-                    if (!ValidatePageNumbers2(numberOfPages))
+                    if (!ValidatePageNumbersAscending(numberOfPages))
                     {
                         ResetLastError(PdfSplitError.InvalidPageNumbers);
                         return false;
@@ -368,7 +368,7 @@ namespace PdfNET.Interop
                 return false;
             }
 
-            if (!ValidatePageNumbers1())
+            if (!ValidatePageNumbers())
             {
                 ResetLastError(PdfSplitError.InvalidPageNumbers);
                 return false;

@@ -797,7 +797,7 @@ namespace PdfNET.Pdfa
 
 			try
 			{
-				var sxn = new List<XString>();
+				var repList = new List<XString>();
 
 				var b = PdfReader.GetStreamBytes(stream);
 				var tokeniser = new PRTokeniser(b);
@@ -924,14 +924,14 @@ namespace PdfNET.Pdfa
 
 									}
 
-									bool hssip = false;
+									bool cidFontReplaced = false;
 									if(docFont != null)
 									{
 										if (docFont.Type == DocFont.DocFontType.CID0 || docFont.Type == DocFont.DocFontType.CID2)
 										{
 											if(docFont.Type == DocFont.DocFontType.CID0 && converterOptions.FontOptions.ReplaceStdType1 ||
 												docFont.Type == DocFont.DocFontType.CID2 && converterOptions.FontOptions.EmbedTrueTypeFonts)
-												hssip = true;
+												cidFontReplaced = true;
 										}
 									}
 
@@ -939,7 +939,7 @@ namespace PdfNET.Pdfa
 									// Strings are re-encoded only for font kinds whose replacement
 									// is switched on in the font options; the other kinds are left
 									// unchanged.
-									if (hssip ||(docFont != null && (converterOptions.FontOptions.EmbedTrueTypeFonts && docFont.Type == DocFont.DocFontType.TrueType ||
+									if (cidFontReplaced ||(docFont != null && (converterOptions.FontOptions.EmbedTrueTypeFonts && docFont.Type == DocFont.DocFontType.TrueType ||
 										 converterOptions.FontOptions.ReplaceStdType1 && docFont.Type == DocFont.DocFontType.Type1)))
 									{
 										//now do it
@@ -1060,22 +1060,22 @@ namespace PdfNET.Pdfa
 									
 										if (encoded && pageRes.ReplacementFonts.Contains(pageRes.LastFontName))
 										{
-											var Xs = new XString();
-											Xs.start = tokeniser.LastStringStart - 1;
-											Xs.end = tokeniser.LastStringEnd;
-											Xs.data = bw.ToArray();
+											var xstr = new XString();
+											xstr.start = tokeniser.LastStringStart - 1;
+											xstr.end = tokeniser.LastStringEnd;
+											xstr.data = bw.ToArray();
 											// A string token's end offset may land on or just
 											// before the closing parenthesis; when neither byte is
 											// ')', the end is walked forward to it so the whole
 											// literal, delimiters included, is replaced.
-											if (b[Xs.end - 1] != 0x29 && b[Xs.end] != 0x29) // )
+											if (b[xstr.end - 1] != 0x29 && b[xstr.end] != 0x29) // )
 											{
-												while (Xs.end < b.Length && b[Xs.end] != 0x29)
-													Xs.end++;
+												while (xstr.end < b.Length && b[xstr.end] != 0x29)
+													xstr.end++;
 											}
 
 											bw.Dispose();
-											sxn.Add(Xs);
+											repList.Add(xstr);
 										}
 									}
 
@@ -1104,12 +1104,12 @@ namespace PdfNET.Pdfa
 					lf = tokeniser.StringValue;
 				}
 
-				if(sxn.Count > 0)
+				if(repList.Count > 0)
 				{
 					// Replacements run from the last recorded string to the first so that earlier
 					// start and end offsets stay valid after later spans change length.
-					for(var i = sxn.Count - 1; i >= 0; i--)
-						b = ReplaceBytes(b, sxn[i].start, sxn[i].end, sxn[i].data, sxn[i].number);
+					for(var i = repList.Count - 1; i >= 0; i--)
+						b = ReplaceBytes(b, repList[i].start, repList[i].end, repList[i].data, repList[i].number);
 
 					var newCs = new PdfStream(b);
 					newCs.FlateCompress();
@@ -1759,11 +1759,11 @@ namespace PdfNET.Pdfa
 				
 				foreach (PdfName key in dictCS.Keys)
 				{
-					var blub = PdfReader.GetPdfObjectRelease(dictCS.Get(key));
+					var colorSpace = PdfReader.GetPdfObjectRelease(dictCS.Get(key));
 
-					if (blub.IsArray())
+					if (colorSpace.IsArray())
 					{
-						var arr = blub as PdfArray;
+						var arr = colorSpace as PdfArray;
 						var name = arr.GetAsName(0);
 						if (name.Equals(PdfName.SEPARATION) || name.Equals(PdfName.INDEXED))
 						{

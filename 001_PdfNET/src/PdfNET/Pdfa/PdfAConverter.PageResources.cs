@@ -310,14 +310,14 @@ namespace PdfNET.Pdfa
 
                             if (!string.IsNullOrEmpty(fontname))
                             {
-                                var linkingFont0 = FontCache.GetFont(fontname, notEmbedded ? "Cp1252" : "Identity-H", styling);
+                                var itfont = FontCache.GetFont(fontname, notEmbedded ? "Cp1252" : "Identity-H", styling);
                                 
-                                if (linkingFont0.BaseFont != null)
+                                if (itfont.BaseFont != null)
                                 {
                                     try
                                     {
                                         // Replace font
-                                        FontDetails newFont = converter.stamper.Writer.AddSimple(linkingFont0.BaseFont);
+                                        FontDetails newFont = converter.stamper.Writer.AddSimple(itfont.BaseFont);
                                         fonts[name] = newFont;
                                         replaceFonts.Add(name);
 
