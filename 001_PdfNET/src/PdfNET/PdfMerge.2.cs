@@ -112,13 +112,13 @@ namespace PdfNET
                     
                 PdfOutline newItem = new PdfOutline(parentOutl, action, title);
                
-                IList<INullValueDictionary<string, object>> bookmarks2 = fileToBookmark[key];
+                IList<INullValueDictionary<string, object>> fileBookmarks = fileToBookmark[key];
 
                 // A file's own bookmarks are attached only to leaf nodes, so a folder never
                 // repeats the bookmarks of the files below it.
-                if (bookmarks2 != null && node.Nodes.Count == 0)
+                if (fileBookmarks != null && node.Nodes.Count == 0)
                 {
-                    BuildSimpleOutlines(writer, newItem, bookmarks2);
+                    BuildSimpleOutlines(writer, newItem, fileBookmarks);
                 }
 
                 BuildBookmarks(writer, newItem, root, node.Nodes, fileToPage, fileToBookmark, bld);
