@@ -924,14 +924,14 @@ namespace PdfNET.Pdfa
 
 									}
 
-									bool cidFontReplaced = false;
+									bool replaceCidFont = false;
 									if(docFont != null)
 									{
 										if (docFont.Type == DocFont.DocFontType.CID0 || docFont.Type == DocFont.DocFontType.CID2)
 										{
 											if(docFont.Type == DocFont.DocFontType.CID0 && converterOptions.FontOptions.ReplaceStdType1 ||
 												docFont.Type == DocFont.DocFontType.CID2 && converterOptions.FontOptions.EmbedTrueTypeFonts)
-												cidFontReplaced = true;
+												replaceCidFont = true;
 										}
 									}
 
@@ -939,7 +939,7 @@ namespace PdfNET.Pdfa
 									// Strings are re-encoded only for font kinds whose replacement
 									// is switched on in the font options; the other kinds are left
 									// unchanged.
-									if (cidFontReplaced ||(docFont != null && (converterOptions.FontOptions.EmbedTrueTypeFonts && docFont.Type == DocFont.DocFontType.TrueType ||
+									if (replaceCidFont ||(docFont != null && (converterOptions.FontOptions.EmbedTrueTypeFonts && docFont.Type == DocFont.DocFontType.TrueType ||
 										 converterOptions.FontOptions.ReplaceStdType1 && docFont.Type == DocFont.DocFontType.Type1)))
 									{
 										//now do it

@@ -939,7 +939,7 @@ namespace PdfNET.Pdfa
                                 }
                                 catch { }
 
-                                bool cidFontReplaced = false;
+                                bool replaceCidFont = false;
                                 if (df != null)
                                 {
                                     // CID0 fonts follow the Type1 option and CID2 fonts follow the
@@ -949,14 +949,14 @@ namespace PdfNET.Pdfa
                                         if ((df.Type == DocFont.DocFontType.CID0 && converterOptions.FontOptions.ReplaceStdType1)
                                                 || (df.Type == DocFont.DocFontType.CID2 && converterOptions.FontOptions.EmbedTrueTypeFonts))
                                         {
-                                            cidFontReplaced = true;
+                                            replaceCidFont = true;
                                         }
                                     }
                                 }
 
                                 // Strings are decoded and re-encoded only for fonts that the
                                 // options allow to be replaced.
-                                if (cidFontReplaced || (df != null && converterOptions.FontOptions.EmbedTrueTypeFonts && df.Type == DocFont.DocFontType.TrueType)
+                                if (replaceCidFont || (df != null && converterOptions.FontOptions.EmbedTrueTypeFonts && df.Type == DocFont.DocFontType.TrueType)
                                     || (df != null && converterOptions.FontOptions.ReplaceStdType1 && df.Type == DocFont.DocFontType.Type1)
                                     )
                                 {
